@@ -128,7 +128,7 @@ public class DialogueManager : MonoBehaviour
     }
 
     // === 阶段一：剧情聊天 ===
-    public void StartDialogue(Sprite portrait, List<(string name, string sentence)> sentences, System.Action onEnd = null, bool showPortrait = true, bool showName = true)
+    public void StartDialogue(Sprite portrait, List<(string name, string sentence)> sentences, System.Action onComplete = null, bool showPortrait = true, bool showName = true, bool useShake = false, bool chainPhase2 = false)
     {
         dialogueQueue.Clear();
         foreach (var line in sentences)
@@ -140,7 +140,7 @@ public class DialogueManager : MonoBehaviour
         totalLines = dialogueQueue.Count;
 
         portraitImage.sprite = portrait;
-        onDialogueEnd = onEnd;
+        onDialogueEnd = onComplete;
 
         ShowDialoguePanel();
 
@@ -158,12 +158,12 @@ public class DialogueManager : MonoBehaviour
         ShowNextSentence();
     }
 
-    public void StartDialogueById(string speakerId, string text, System.Action onEnd = null, bool showPortrait = true, bool showName = true)
+    public void StartDialogueById(string npcId, string text, System.Action onEnd = null, bool showPortrait = true, bool showName = true, List<string> choices = null, bool lockMovement = false)
     {
-        var charInfo = CharacterDatabase.Instance.GetCharacter(speakerId);
+        var charInfo = CharacterDatabase.Instance.GetCharacter(npcId);
         Sprite portrait = charInfo != null ? charInfo.portrait : null;
         // With no character entry, the raw speakerId is shown as the name.
-        string speakerName = charInfo != null ? charInfo.name.GetLocalizedString() : speakerId;
+        string speakerName = charInfo != null ? charInfo.name.GetLocalizedString() : npcId;
 
         StartDialogue(portrait, new List<(string, string)> { (speakerName, text) }, onEnd, showPortrait, showName);
     }
@@ -222,7 +222,7 @@ public class DialogueManager : MonoBehaviour
     }
 
     // === 阶段二：显示系统选择 (是/否) ===
-    public void ShowSystemChoice(string message, System.Action onConfirm, System.Action onCancel)
+    public void ShowSystemChoice(string message, System.Action onYes, System.Action onNo)
     {
         // The choice layout hides the portrait and name and shows the message instantly. Each
         // button ends the dialogue before running its own callback.
@@ -246,19 +246,19 @@ public class DialogueManager : MonoBehaviour
             // The flag is cleared after EndDialogue, so any onDialogueEnd left pending runs while
             // clicks are still blocked.
             isChoiceActive = false;
-            onConfirm?.Invoke();
+            onYes?.Invoke();
         });
 
         cancelButton.onClick.AddListener(() =>
         {
             EndDialogue();
             isChoiceActive = false;
-            onCancel?.Invoke();
+            onNo?.Invoke();
         });
     }
 
     // 自定义按钮文固描述和点击逻辑
-    public void ShowSystemChoiceWithCustomButtonText(string message, string confirmText, string cancelText, System.Action onConfirm, System.Action onCancel)
+    public void ShowSystemChoiceWithCustomButtonText(string message, string confirmText, string cancelText, System.Action onYes, System.Action onNo)
     {
         isChoiceActive = true; //标记当前正在展示选项
         ShowDialoguePanel();
@@ -291,14 +291,14 @@ public class DialogueManager : MonoBehaviour
         {
             EndDialogue();
             isChoiceActive = false;
-            onConfirm?.Invoke();
+            onYes?.Invoke();
         });
 
         cancelButton.onClick.AddListener(() =>
         {
             EndDialogue();
             isChoiceActive = false;
-            onCancel?.Invoke();
+            onNo?.Invoke();
         });
     }
 
@@ -382,7 +382,7 @@ public class DialogueManager : MonoBehaviour
     }
 
     // 基于关键字的对话（向导预置对白使用）
-    public void ShowDialogueBySpeakerIds(List<(string speakerId, string text)> dialogues, System.Action onEnd = null, bool showPortrait = true, bool showName = true)
+    public void ShowDialogueBySpeakerIds(List<(string speakerId, string text)> dialogues, System.Action onEnd = null, bool showNameAndPortrait = true, bool isSequential = true, bool showTypewriter = true, bool immersiveMode = false)
     {
         // A null or empty list calls onEnd right away without showing the panel.
         if (dialogues == null || dialogues.Count == 0)
@@ -407,7 +407,7 @@ public class DialogueManager : MonoBehaviour
             string name = character != null ? character.name.GetLocalizedString() : speakerId;
             Sprite portrait = character != null ? character.portrait : null;
 
-            StartDialogue(portrait, new List<(string, string)> { (name, text) }, PlayNext, showPortrait, showName);
+            StartDialogue(portrait, new List<(string, string)> { (name, text) }, PlayNext, showNameAndPortrait, showNameAndPortrait);
         }
 
         PlayNext();

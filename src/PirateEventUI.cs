@@ -101,6 +101,7 @@ public class PirateEventUI : MonoBehaviour
 
                 // Close runs at once, while the success dialogue is still showing, rather than
                 // from its callback.
+                pirate.response = PirateEvent.PirateResponse.Run;
                 Close();
             }
         });
@@ -217,7 +218,7 @@ public class PirateEventUI : MonoBehaviour
         ShipController.Instance.EnableMovement();
 
         // ✅ 如果是逃跑状态，完成事件
-        if (currentPirateEvent != null && currentPirateEvent.eventType == PirateEvent.PirateResponse.Run)
+        if (currentPirateEvent != null && currentPirateEvent.response == PirateEvent.PirateResponse.Run)
         {
             currentPirateEvent.Complete();
         }

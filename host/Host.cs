@@ -1,0 +1,123 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace GameHost
+{
+    /// <summary>
+    /// Registers every scene builder and prefab, starts BootScene, and carries out the typed commands.
+    /// Tests go through the same Start and Execute.
+    /// </summary>
+    public static class Host
+    {
+        /// <summary>The prefabs the scenes hand on to the game's code (set by Setup).</summary>
+        public static GameObject ConfirmDialogPrefab, GlobalHintPrefab, DialogueUIPrefab, SystemUIPrefab, TooltipPrefab, DuelDefeatUIPrefab;
+
+        public static void Setup()
+        {
+            EngineHost.Reset();
+            ConfirmDialogPrefab = BootScene.ConfirmDialog();
+            GlobalHintPrefab = BootScene.GlobalHint();
+            DialogueUIPrefab = DialogueUI.Create();
+            SystemUIPrefab = SystemUI.Create();
+            TooltipPrefab = SystemUI.Tooltip();
+            DuelDefeatUIPrefab = DuelDefeat.Create();
+            EngineHost.RegisterPrefab("Prefabs/DialogueUI", DialogueUIPrefab);
+            EngineHost.RegisterPrefab("Prefabs/SystemUI", SystemUIPrefab);
+            EngineHost.RegisterPrefab("Prefabs/DuelDefeatUI", DuelDefeatUIPrefab);
+
+            EngineHost.RegisterScene("BootScene", BootScene.Build);
+            EngineHost.RegisterScene("ChapterSelectScene", ChapterSelectScene.Build);
+            EngineHost.RegisterScene("SeaScene", SeaScene.Build);
+            EngineHost.RegisterScene("PortScene", PortScene.Build);
+            EngineHost.RegisterScene("MarketScene", MarketScene.Build);
+            EngineHost.RegisterScene("ShipyardScene", PlainScenes.Shipyard);
+            EngineHost.RegisterScene("TavernScene", PlainScenes.Tavern);
+            EngineHost.RegisterScene("CopyrightScene", PlainScenes.Copyright);
+            EngineHost.RegisterScene("NobleDistrictScene", NobleDistrictScene.Build);
+            EngineHost.RegisterScene("DialogScene", DialogScene.Build);
+            EngineHost.RegisterScene("BattleScene", BattleScene.Build);
+            EngineHost.RegisterScene("DuelScene", DuelScene.Build);
+        }
+
+        public static void Start()
+        {
+            Setup();
+            EngineHost.LoadFirstScene("BootScene");
+            EngineHost.Step();
+        }
+
+        /// <summary>Carries out one command line and gives back what it prints.</summary>
+        public static string Execute(string line)
+        {
+            string[] parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return "";
+            string arg = parts.Length > 1 ? string.Join(" ", parts.Skip(1)) : "";
+            string result = "";
+            switch (parts[0])
+            {
+                case "look": return Look();
+                case "click": result = Click(arg); break;
+                case "type":
+                    var field = Active<TMP_InputField>().FirstOrDefault(f => f.gameObject.name == parts.ElementAtOrDefault(1));
+                    if (field == null) return $"no input field {parts.ElementAtOrDefault(1)}\n";
+                    field.text = parts.Length > 2 ? parts[2] : "";
+                    break;
+                case "key":
+                    if (!Enum.TryParse(arg, true, out KeyCode key)) return $"unknown key {arg}\n";
+                    EngineHost.PressKey(key);
+                    break;
+                case "mouse":
+                    if (parts.Length < 3 || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                        || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+                        return "usage: mouse X Y\n";
+                    EngineHost.ClickMouse(Camera.main != null ? Camera.main.WorldToScreenPoint(new Vector3(x, y, 0)) : new Vector3(x, y, 0));
+                    break;
+                case "wait":
+                    if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) return "usage: wait SECONDS\n";
+                    EngineHost.Run(seconds);
+                    return "";
+                default: return $"unknown command {parts[0]}\n";
+            }
+            // Two frames: the input is read in the first, a scene load it asked for happens in the second.
+            EngineHost.Step();
+            EngineHost.Step();
+            return result;
+        }
+
+        private static System.Collections.Generic.IEnumerable<T> Active<T>() where T : Component =>
+            UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.gameObject.activeInHierarchy);
+
+        private static string Look()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            foreach (var text in Active<TMP_Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)))
+                sb.AppendLine($"  text {text.gameObject.name}: {text.text.Replace("\n", " / ")}");
+            foreach (var button in Active<Button>())
+                sb.AppendLine($"  button {button.gameObject.name}{(button.interactable ? "" : " (not interactable)")}");
+            return sb.ToString();
+        }
+
+        private static string Click(string name)
+        {
+            var button = Active<Button>().FirstOrDefault(b => b.gameObject.name == name);
+            if (button != null)
+            {
+                if (!button.interactable) return $"{name} is not interactable\n";
+                button.onClick.Invoke();
+                return "";
+            }
+            var handler = Active<MonoBehaviour>().OfType<IPointerClickHandler>()
+                .FirstOrDefault(h => ((Component)h).gameObject.name == name);
+            if (handler == null) return $"no button {name}\n";
+            handler.OnPointerClick(new PointerEventData(EventSystem.current));
+            return "";
+        }
+    }
+}
