@@ -13,6 +13,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>(); // nested IEnumerators, innermost on top
         internal Func<bool> ready; // when the coroutine may go on; null = next frame
+        internal Coroutine waitingFor; // a coroutine it yielded, which resumes it as soon as it ends
         internal int frame; // the frame it last ran in
         internal bool done;
     }
@@ -56,6 +57,7 @@ namespace UnityEngine
         private static void Advance(Coroutine co)
         {
             co.ready = null;
+            co.waitingFor = null;
             co.frame = Time.frameCount;
             while (!co.done)
             {
@@ -67,8 +69,10 @@ namespace UnityEngine
                 if (!more)
                 {
                     co.stack.Pop();
-                    if (co.stack.Count == 0) Finish(co);
-                    continue;
+                    if (co.stack.Count > 0) continue;
+                    Finish(co);
+                    foreach (var parent in running.Where(p => p.waitingFor == co).ToList()) Advance(parent);
+                    return;
                 }
                 switch (top.Current)
                 {
@@ -80,6 +84,7 @@ namespace UnityEngine
                         co.ready = () => Time.time >= until;
                         return;
                     case Coroutine other:
+                        co.waitingFor = other;
                         co.ready = () => other.done;
                         return;
                     default:
