@@ -93,14 +93,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>After Update: resumes every coroutine whose wait is over (never in the frame it last ran).</summary>
+        /// <summary>After Update: resumes every coroutine whose wait is over (never in the frame it last ran). Coroutines of destroyed or deactivated owners were already stopped.</summary>
         internal static void Tick()
         {
             foreach (var co in running.ToList())
             {
-                if (co.done || co.frame == Time.frameCount) continue;
-                if (Object.IsNull(co.owner) || !co.owner.gameObject.activeInHierarchy) Finish(co);
-                else if (co.ready == null || co.ready()) Advance(co);
+                if (!co.done && co.frame != Time.frameCount && (co.ready == null || co.ready())) Advance(co);
             }
         }
 

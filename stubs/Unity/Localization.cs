@@ -15,8 +15,6 @@ namespace UnityEngine.Localization
         public string TableReference;
         public string TableEntryReference;
 
-        public LocalizedString() { }
-
         public LocalizedString(string tableReference, string tableEntryReference)
         {
             TableReference = tableReference;

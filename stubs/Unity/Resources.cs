@@ -71,7 +71,7 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset(string text) => this.text = text;
+        internal TextAsset(string text) => this.text = text;
         public string text { get; }
     }
 

@@ -16,14 +16,13 @@ namespace UnityEngine.Video
         public bool isLooping;
         public bool playOnAwake = true;
         private int prepareFrame = -1, playFrame = -1;
-
-        public bool isPlaying { get; private set; }
+        private bool playing;
 
         public void Prepare() => prepareFrame = Time.frameCount;
 
         public void Play()
         {
-            isPlaying = true;
+            playing = true;
             playFrame = Time.frameCount;
         }
 
@@ -35,9 +34,9 @@ namespace UnityEngine.Video
                 prepareFrame = -1;
                 prepareCompleted?.Invoke(this);
             }
-            if (isPlaying && Time.frameCount > playFrame)
+            if (playing && Time.frameCount > playFrame)
             {
-                isPlaying = isLooping;
+                playing = isLooping;
                 playFrame = Time.frameCount;
                 loopPointReached?.Invoke(this);
             }
