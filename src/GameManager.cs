@@ -65,23 +65,64 @@ public class GameManager : PersistentSingleton<GameManager>
     private string currentPortTrendPromotionCategory;
     private int currentPortTrendPromotionValue;
 
+    [Header("新游戏开局")]
+    public string startShipPath = "Data/Ships/LightSchooner";
+    public int startMoney = 5000;
+    public int startSupply = 30;
+
+    // 各章目标链的首个目标与开局年份
+    private static readonly Dictionary<int, (string firstGoal, int year)> chapterStarts = new Dictionary<int, (string, int)>
+    {
+        { 1, ("FirstReturnToLisbon", 1433) },
+        { 2, ("PauloToscanelliLecture", 1474) },
+    };
+
+    private List<RuntimeShipyardEntry> startShipyards;   // 开机时的船厂，新游戏从它开始
+    private List<SerializableKeyValue> startTechLevels;
+
+    void Start()
+    {
+        startShipyards = PortShipyardManager.Instance.ExportToList();
+        startTechLevels = ToPairs(PortShipyardManager.Instance.ExportTechLevels());
+    }
+
     // ===== 新游戏 =====
     public void InitNewGame(int chapter)
     {
         ChapterMeta meta = ChapterDatabase.Meta[chapter];
-        // 新游戏 = 读取一份空白存档；音量与船厂沿用当前的
+        var start = chapterStarts[chapter];
+        // 新游戏 = 读取一份空白存档（首个目标、资金、补给与日期）；音量沿用当前的
         LoadFromSaveData(new SaveData
         {
             currentChapterIndex = chapter,
             heroId = meta.heroId,
+            money = startMoney,
+            year = start.year,
+            month = 1,
+            day = 1,
             sanValue = sanMax,
+            supply = startSupply,
             lastShipRotation = Quaternion.identity,
-            runtimeShipyardList = PortShipyardManager.Instance.ExportToList(),
-            portTechLevels = ToPairs(PortShipyardManager.Instance.ExportTechLevels()),
+            currentGoalId = start.firstGoal,
+            runtimeShipyardList = startShipyards,
+            portTechLevels = startTechLevels,
             bgmVolume = AudioManager.Instance.bgmVolume,
             sfxVolume = AudioManager.Instance.sfxVolume
         });
+        // 开局船队：一艘船，水手满员
+        var ship = new ShipInstance(Resources.Load<ShipData>(startShipPath));
+        ship.assignedSailors = currentSailors = ship.data.maxSailors;
+        ownedShips.Add(ship);
+
+        SceneManager.sceneLoaded += StartChapterStory;
         SceneManager.LoadScene(meta.initialSceneName);
+    }
+
+    // 首个场景加载完再播开场剧情（剧情要用到场景里的对象）
+    private void StartChapterStory(Scene scene, LoadSceneMode mode)
+    {
+        SceneManager.sceneLoaded -= StartChapterStory;
+        ChapterMeta meta = ChapterDatabase.Meta[currentChapterIndex];
         StoryExecutor.Instance.StartStory(StoryDatabase.GetStory(meta.chapterStartStoryKey, meta.chapterFolder));
     }
 
