@@ -36,6 +36,18 @@ public class SceneTracker : MonoBehaviour
     }
 
     /// <summary>
+    /// 在海图上每帧记下船位置：离开海图时旧船在 sceneLoaded 之前已被销毁。
+    /// </summary>
+    void LateUpdate()
+    {
+        if (currentScene == "SeaScene" && ShipController.Instance != null)
+        {
+            GameManager.Instance.lastShipPosition = ShipController.Instance.transform.position;
+            GameManager.Instance.lastShipRotation = ShipController.Instance.transform.rotation;
+        }
+    }
+
+    /// <summary>
     /// Runs after the new scene has loaded, so ShipController.Instance here refers to whatever
     /// instance exists at that point, not necessarily the ship of the scene just left.
     /// </summary>
@@ -43,12 +55,6 @@ public class SceneTracker : MonoBehaviour
     {
         lastScene = currentScene;
         currentScene = scene.name;
-
-        if (lastScene == "SeaScene" && ShipController.Instance != null)
-        {
-            GameManager.Instance.lastShipPosition = ShipController.Instance.transform.position;
-            GameManager.Instance.lastShipRotation = ShipController.Instance.transform.rotation;
-        }
 
         // 如果是从战斗返回 SeaScene，恢复船位置
         if (currentScene == "SeaScene" && ShipController.Instance != null)
