@@ -1,0 +1,117 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>New game and chapter select, save and continue, goals, defeat screen (area B).</summary>
+public class GameStateTests : TestWorld
+{
+    private static void NewGame(int chapter)
+    {
+        StartHost();
+        Do("click newGameButton", $"click chapter{chapter}Button");
+    }
+
+    private static void LoadScene(string scene)
+    {
+        SceneManager.LoadScene(scene);
+        EngineHost.Step();
+    }
+
+    /// <summary>Leaves PortScene through SceneController (which saves), quits, starts the program again and clicks Continue.</summary>
+    private static void SaveInPortThenContinue()
+    {
+        LoadScene("PortScene");
+        new GameObject("SceneController").AddComponent<SceneController>().LoadScene("SeaScene");
+        EngineHost.Step();
+        EngineHost.Reset();
+        StartHost();
+        Do("click continueButton");
+    }
+
+    [Theory]
+    [InlineData(1, "SeaScene", "FirstReturnToLisbon", "GilDeAeolia")]
+    [InlineData(2, "DialogScene", "PauloToscanelliLecture", "ChristopherColen")]
+    public void ChoosingAChapterStartsItInItsFirstScene(int chapter, string scene, string goal, string hero)
+    {
+        NewGame(chapter);
+        Assert.Equal(scene, Scene);
+        Assert.Equal(goal, GoalManager.Instance.GetCurrentGoalId());
+        Assert.Equal(hero, HeroManager.Instance.heroId);
+        var gm = GameManager.Instance;
+        Assert.Single(gm.ownedShips);
+        Assert.Equal(gm.GetTotalFleetMaxSailors(), gm.currentSailors);
+        Assert.True(gm.money > 0);
+    }
+
+    [Fact]
+    public void ContinueBringsBackTheGameSavedInPort()
+    {
+        NewGame(1);
+        var gm = GameManager.Instance;
+        gm.ownedShips.Add(new ShipInstance(Resources.Load<ShipData>("Data/Ships/Carrack")) { assignedSailors = 30 });
+        gm.AddCargo("Wine", 12, 40);
+        gm.LearnSkill("ExpandProcurement");
+        gm.money = 4321;
+        GoalManager.Instance.CompleteGoal("FirstReturnToLisbon");
+
+        SaveInPortThenContinue();
+
+        gm = GameManager.Instance;
+        Assert.Equal("PortScene", Scene);
+        Assert.Equal(4321, gm.money);
+        Assert.Equal(new[] { "LightSchooner", "Carrack" }, gm.ownedShips.ConvertAll(s => s.data.name));
+        Assert.Equal(30, gm.ownedShips[1].assignedSailors);
+        Assert.Equal(12, gm.GetCargoCount("Wine"));
+        Assert.Equal(40f, gm.cargo["Wine"].AveragePrice);
+        Assert.Equal(1, gm.GetSkillLevel("ExpandProcurement"));
+        Assert.Equal("FollowNewManInstructions", GoalManager.Instance.GetCurrentGoalId());
+        Assert.Equal(new[] { "FirstReturnToLisbon" }, GoalManager.Instance.achievedGoals);
+        Assert.Equal("GilDeAeolia", HeroManager.Instance.heroId);
+    }
+
+    [Fact]
+    public void SaveMoney100000CompletesOnASceneCheckBelowAMillion()
+    {
+        NewGame(1);
+        GoalManager.Instance.SetCurrentGoal("SaveMoney100000");
+        GameManager.Instance.money = 1000000;
+        LoadScene("PortScene");
+        Assert.Equal("SaveMoney100000", GoalManager.Instance.GetCurrentGoalId());
+
+        GameManager.Instance.money = 100000;
+        LoadScene("MarketScene");
+        Assert.Equal("MeetLawrence1", GoalManager.Instance.GetCurrentGoalId());
+        Assert.Contains("SaveMoney100000", GoalManager.Instance.achievedGoals);
+        Assert.True(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "NobleDistrict"));
+    }
+
+    [Fact]
+    public void RestartAfterDefeatStartsTheChapterAgain()
+    {
+        NewGame(2);
+        GoalManager.Instance.CompleteGoal("PauloToscanelliLecture");
+        GameManager.Instance.money = 1;
+        LoadScene("SeaScene");
+
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/DuelDefeatUI")).GetComponent<DuelDefeatUI>().Setup();
+        Do("click restartButton");
+
+        Assert.Equal("DialogScene", Scene);
+        Assert.Equal("PauloToscanelliLecture", GoalManager.Instance.GetCurrentGoalId());
+        Assert.Null(GoalManager.Instance.longTermGoalId);
+        Assert.Empty(GoalManager.Instance.achievedGoals);
+        Assert.Equal(GameManager.Instance.startMoney, GameManager.Instance.money);
+    }
+
+    [Fact]
+    public void UnlockedFeatureSurvivesSaveAndLoad()
+    {
+        NewGame(1);
+        PortUnlockManager.Instance.UnlockFeature("Lisbon", "Market");
+
+        SaveInPortThenContinue();
+
+        Assert.True(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Market"));
+        Assert.False(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Tavern"));
+    }
+}
