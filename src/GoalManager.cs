@@ -47,12 +47,15 @@ public class GoalManager : PersistentSingleton<GoalManager>
     }
 
     /// <summary>
-    /// 检查当前目标：checkScenes 含该场景或 "*"，且条件成立即完成；无条件的目标不在此完成。
+    /// 检查当前目标与长期目标（如 FindChina）：checkScenes 含该场景或 "*"，且条件成立即完成；无条件的目标不在此完成。
     /// </summary>
     public void CheckGoalsForScene(string sceneName)
     {
-        if (currentGoalId == null || !goals.TryGetValue(currentGoalId, out Goal goal) || goal.condition == null) return;
-        bool sceneMatches = goal.checkScenes != null && Array.Exists(goal.checkScenes, s => s == "*" || s == sceneName);
-        if (sceneMatches && goal.condition()) CompleteGoal(currentGoalId);
+        foreach (string goalId in new[] { currentGoalId, longTermGoalId })
+        {
+            if (goalId == null || !goals.TryGetValue(goalId, out Goal goal) || goal.condition == null) continue;
+            bool sceneMatches = goal.checkScenes != null && Array.Exists(goal.checkScenes, s => s == "*" || s == sceneName);
+            if (sceneMatches && goal.condition()) CompleteGoal(goalId);
+        }
     }
 }
