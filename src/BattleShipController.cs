@@ -38,6 +38,7 @@ public class BattleShipController : MonoBehaviour
 
     private BattleCommand command = BattleCommand.Auto;
     private float attackTimer;
+    private bool engaged;   // 一旦有敌船进入射程（自己或旗舰），不再保持阵型
 
     public void SetCommand(BattleCommand cmd) => command = cmd;
 
@@ -65,7 +66,17 @@ public class BattleShipController : MonoBehaviour
         BattleShipController target = focusTarget != null && enemies.Contains(focusTarget) ? focusTarget : Nearest(enemies);
         if (target == null) return;
 
-        if (Vector3.Distance(transform.position, target.transform.position) > attackRange)
+        float distance = Vector3.Distance(transform.position, target.transform.position);
+        if (distance <= attackRange) engaged = true;
+
+        // 僚舰在交战前跟随旗舰，保持阵型偏移
+        if (!engaged && !isFlagship && flagship != null && flagship.gameObject.activeSelf && !flagship.engaged)
+        {
+            MoveToward(flagship.transform.position + formationOffset);
+            return;
+        }
+
+        if (distance > attackRange)
         {
             MoveToward(target.transform.position);
             return;
