@@ -142,7 +142,7 @@ public class BattleManager : MonoBehaviour
             if (!battleEnded)
                 StartCoroutine(HandleVictory());
         }
-        else if (playerShips.Count == 0)
+        else if (playerShips.Count == 0 && !battleEnded)
         {
             // 玩家失败或撤退
             if (retreatedShips.Count > 0)
@@ -632,6 +632,7 @@ public class BattleManager : MonoBehaviour
         int playerShipCount = GameManager.Instance.ownedShips.Count;
         // Losses are written to ownedShips before experience and loot are handed out.
         ApplyShipLossesToGameManager();
+        ApplyShipRetreatsToGameManager();
 
         // ============================
         // 1. 结算船员经验（先执行）
@@ -748,6 +749,7 @@ public class BattleManager : MonoBehaviour
         yield return new WaitForSeconds(1.5f);
 
         // 只将撤退的船恢复进 ownedShips
+        ApplyShipLossesToGameManager();
         ApplyShipRetreatsToGameManager();
 
         if (GameManager.Instance != null)
