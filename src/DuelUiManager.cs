@@ -4,11 +4,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// 决斗界面：双方名字、头像与血条，战斗日志，开始与出招按钮的可用状态。
+/// 决斗界面：双方名字、头像与血条，战斗日志，开始与出招按钮的可用状态；开始按钮让主角与暴乱首领开战。
 /// </summary>
 public class DuelUiManager : MonoBehaviour
 {
     public static DuelUiManager Instance;
+
+    [Header("暴乱首领")]
+    public CharacterInfo enemyCharacter;
 
     [Header("双方信息")]
     public TMP_Text playerNameText;
@@ -27,6 +30,12 @@ public class DuelUiManager : MonoBehaviour
     {
         Instance = this;
     }
+
+    // 开始按钮
+    public void OnStartClicked() => DuelManager.Instance.StartDuel(HeroManager.Instance.info, enemyCharacter);
+
+    // 出招按钮：0=防御反击，1=突刺，2=攻守兼备
+    public void OnActionClicked(int action) => DuelManager.Instance.PlayerChoose((DuelAction)action);
 
     public void Log(string message)
     {
