@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace GameHost
 {
-    /// <summary>The DuelDefeatUI prefab, loaded from Resources/Prefabs (area F).</summary>
+    /// <summary>The DuelDefeatUI prefab, loaded from Resources/Prefabs (area F): message, Reload and Restart buttons.</summary>
     public static class DuelDefeat
     {
         public static GameObject Create()
