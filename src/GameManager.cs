@@ -161,12 +161,19 @@ public class GameManager : PersistentSingleton<GameManager>
     public bool HasAnyCargo() => cargo.Values.Any(e => e.quantity > 0);
 
     // ===== 市场（Area E 完善） =====
+    /// <summary>
+    /// 卖价 = 成本 × 等级系数（市场商业等级 1~5 星）× 港口系数 × 市场趋势% × 文化圈系数（文化圈商品在原产海域外 ×1.5）
+    ///        × (1 + 本港推广%) × 未过期的市场情报倍率 × 数量
+    /// </summary>
     public float CalculateSellPrice(TradeItemData item, int qty, PortMarketData market, SeaRegion region)
     {
-        float price = item.baseCost * item.GetPortMultiplier(market.portKey) * market.marketTrend / 100f;
-        if (currentPortTrendPromotionCategory == item.category.ToString())
-            price *= 1f + currentPortTrendPromotionValue / 100f;
-        return price * qty;
+        float[] grades = { item.grade1Multiplier, item.grade2Multiplier, item.grade3Multiplier, item.grade4Multiplier, item.grade5Multiplier };
+        bool foreign = item.isCultureSpecific && System.Array.IndexOf(item.originRegions, region) < 0;
+        float promotion = currentPortTrendPromotionCategory == item.category.ToString() ? currentPortTrendPromotionValue / 100f : 0f;
+        int today = year * 10000 + month * 100 + day;
+        MarketIntelEntry intel = marketIntels.Find(e => e.itemKey == item.itemKey && e.portKey == market.portKey && !e.IsExpired(today));
+        return item.baseCost * grades[Mathf.Clamp(market.commerceLevel, 1, 5) - 1] * item.GetPortMultiplier(market.portKey)
+            * market.marketTrend / 100f * (foreign ? 1.5f : 1f) * (1f + promotion) * (intel != null ? intel.multiplier : 1f) * qty;
     }
 
     /// <summary>
@@ -184,11 +191,12 @@ public class GameManager : PersistentSingleton<GameManager>
 
     public void UpdateItemInventory(string itemKey, int supply) => portInventory[itemKey] = supply;
 
-    public void SavePortTrend(string portKey, int trend) => portTrend[portKey] = trend;
+    // 趋势与讨价次数同库存一样，只保留最近一个港口的
+    public void SavePortTrend(string portKey, int trend) => portTrend = new Dictionary<string, int> { [portKey] = trend };
 
     public int GetSavedTrend(string portKey) => portTrend.TryGetValue(portKey, out int t) ? t : 100;
 
-    public void SaveHaggleRemaining(string portKey, int remaining) => haggleRemaining[portKey] = remaining;
+    public void SaveHaggleRemaining(string portKey, int remaining) => haggleRemaining = new Dictionary<string, int> { [portKey] = remaining };
 
     public int GetSavedHaggleRemaining(string portKey) =>
         haggleRemaining.TryGetValue(portKey, out int n) ? n : defaultMaxHaggleAttempts;
@@ -197,7 +205,8 @@ public class GameManager : PersistentSingleton<GameManager>
 
     public void UseExpandRemaining() => expandRemainingGlobal = Mathf.Max(0, expandRemainingGlobal - 1);
 
-    public void ResetExpandRemainingBySkill() => expandRemainingGlobal = GetSkillLevel("ExpandProcurement");
+    public void ResetExpandRemainingBySkill() => expandRemainingGlobal =
+        HasSkill("ExpandProcurement") ? MarketSceneManager.GetExpandUsesByLevel(GetSkillLevel("ExpandProcurement")) : 0;
 
     public bool HasUsedTrendPromotionThisPort() => !string.IsNullOrEmpty(currentPortTrendPromotionCategory);
 

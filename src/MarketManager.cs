@@ -174,7 +174,7 @@ public class MarketSceneManager : MonoBehaviour
     }
     void LoadPortMarket(string portKey)
     {
-        currentMarket = Resources.Load<PortMarketData>("Data/Markets/Market" + portKey);
+        currentMarket = Instantiate(Resources.Load<PortMarketData>("Data/Markets/Market" + portKey)); // 副本：买走的库存不写回资产
         // 切换背景
         if (currentMarket != null && currentMarket.background != null)
         {
@@ -523,7 +523,7 @@ public class MarketSceneManager : MonoBehaviour
     }
 
     // ★ 配表：等级 → 次数
-    private int GetExpandUsesByLevel(int level)
+    public static int GetExpandUsesByLevel(int level)
     {
         if (level >= 10) return 4;
         if (level >= 7) return 3;

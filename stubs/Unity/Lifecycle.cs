@@ -150,9 +150,16 @@ namespace UnityEngine
             deferDepth = 0;
         }
 
-        /// <summary>Instantiate: copies the whole tree, points references inside it at the copies, then messages the copies.</summary>
+        /// <summary>Instantiate: a ScriptableObject is copied field by field; a GameObject copies the whole tree, points references inside it at the copies, then messages the copies.</summary>
         internal static T Clone<T>(T original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion rotation) where T : Object
         {
+            if (original is ScriptableObject asset)
+            {
+                var assetCopy = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);
+                Serialization.CopyFields(asset, assetCopy, new Dictionary<Object, Object>());
+                assetCopy.name = asset.name + "(Clone)";
+                return (T)(Object)assetCopy;
+            }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject
                 ?? throw new ArgumentException("Instantiate: only GameObjects and components can be copied");
             var map = new Dictionary<Object, Object>();
