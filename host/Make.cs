@@ -42,5 +42,13 @@ namespace GameHost
 
         public static Transform Canvas(string name = "Canvas", Transform parent = null) =>
             Add<Canvas>(name, parent).transform;
+
+        /// <summary>A button with a "Label" text child, as the code reads a button's caption.</summary>
+        public static Button LabelButton(string name, Transform parent, string label)
+        {
+            var button = Button(name, parent);
+            Text("Label", button.transform, label);
+            return button;
+        }
     }
 }
