@@ -31,6 +31,7 @@ namespace GameHost
             supplyConfirm = EngineHost.CreatePrefab("SupplyConfirmPanel");
             supplyConfirm.AddComponent<RectTransform>();
             supplyConfirm.AddComponent<SupplyConfirmPanel>();
+            Make.Text("Title", supplyConfirm.transform, "出航补给");
             return supplyConfirm;
         }
     }
