@@ -9,5 +9,6 @@ public enum SeaRegion
     NorthAfrica,     // 北非
     AtlanticIslands, // 大西洋群岛
     Caribbean,       // 加勒比
-    EastAsia         // 东亚
+    EastAsia,        // 东亚
+    SouthernAfrica   // 非洲南端
 }
