@@ -1,10 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Localization.Settings;
+using UnityEngine.SceneManagement;
 
 /// <summary>
-/// 剧情执行器（常驻单例）：逐步播放剧情步骤（对白、等待事件）。命令与选项由 Area C 完善。
+/// 剧情执行器（常驻单例）：按顺序播放剧情步骤。每步依次处理：
+/// text（有 speakerId 为角色对白，无则为系统消息；type 为 "choice" 时是是/否提问，choices 为两个按钮的 key），
+/// command + param（见 RunCommand），waitEvent（等 StoryEventManager 发出同名事件）。
+/// type 为 "yes"/"no" 的步骤只在上一个选项的结果相符时执行。文本与选项 key 取自 Stories 表。
 /// </summary>
 public class StoryExecutor : PersistentSingleton<StoryExecutor>
 {
@@ -14,20 +20,36 @@ public class StoryExecutor : PersistentSingleton<StoryExecutor>
         StartCoroutine(RunSteps(steps));
     }
 
+    private static string L(string key) => LocalizationSettings.StringDatabase.GetLocalizedString("Stories", key);
+
     private IEnumerator RunSteps(List<StoryStep> steps)
     {
+        StoryStep lastChoice = null;
         foreach (StoryStep step in steps)
         {
+            if ((step.type == "yes" || step.type == "no") && (lastChoice == null || lastChoice.choiceResult != (step.type == "yes")))
+                continue;
+
             if (!string.IsNullOrEmpty(step.text))
             {
                 bool done = false;
-                DialogueManager.Instance.ShowDialogueBySpeakerIds(
-                    new List<(string, string)> { (step.speakerId, step.text) }, () => done = true);
+                if (step.type == "choice")
+                {
+                    lastChoice = step;
+                    DialogueManager.Instance.ShowSystemChoiceWithCustomButtonText(L(step.text), L(step.choices[0]), L(step.choices[1]),
+                        () => { step.choiceResult = true; done = true; },
+                        () => { step.choiceResult = false; done = true; });
+                }
+                else if (string.IsNullOrEmpty(step.speakerId))
+                    DialogueManager.Instance.ShowSystemMessage(L(step.text), () => done = true);
+                else
+                    DialogueManager.Instance.ShowDialogueBySpeakerIds(
+                        new List<(string, string)> { (step.speakerId, L(step.text)) }, () => done = true);
                 yield return new WaitUntil(() => done);
             }
 
             if (!string.IsNullOrEmpty(step.command))
-                Debug.Log($"[StoryExecutor] 命令 {step.command}({step.param}) 尚未实现");
+                RunCommand(step.command, step.param);
 
             if (!string.IsNullOrEmpty(step.waitEvent))
             {
@@ -37,6 +59,29 @@ public class StoryExecutor : PersistentSingleton<StoryExecutor>
                 yield return new WaitUntil(() => fired);
                 StoryEventManager.Instance.OnEvent -= onEvent;
             }
+        }
+    }
+
+    /// <summary>
+    /// 剧情文件用到的命令；param 为目标 id、场景名、道具 key、金额，或以逗号分隔的多个值。
+    /// </summary>
+    private void RunCommand(string command, string param)
+    {
+        switch (command)
+        {
+            case "SetCurrentGoal": GoalManager.Instance.SetCurrentGoal(param); break;
+            case "CompleteGoal": GoalManager.Instance.CompleteGoal(param); break;
+            case "LoadScene": SceneManager.LoadScene(param); break;
+            case "AddItem": GameManager.Instance.AddItem(param, 1); break;
+            case "AddMoney": GameManager.Instance.money += int.Parse(param); break;
+            case "SetPortTutorialMode": FindObjectOfType<PortSceneManager>()?.SetPortTutorialMode(param == "true"); break;
+            case "SetPortRequiredButton": FindObjectOfType<PortSceneManager>()?.SetPortRequiredButton(param); break;
+            case "SetMarketRestriction":
+                // 空 param 解除限制；否则只允许列出的商品
+                GameManager.Instance.marketItemRestrictionActive = !string.IsNullOrEmpty(param);
+                GameManager.Instance.marketAllowedItems = string.IsNullOrEmpty(param) ? new List<string>() : param.Split(',').ToList();
+                break;
+            default: Debug.LogWarning($"[StoryExecutor] 未知命令 {command}({param})"); break;
         }
     }
 }
