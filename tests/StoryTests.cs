@@ -1,0 +1,185 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Dialogue, stories, story events, supply task and noble visits (area C).</summary>
+public class StoryTests : TestWorld
+{
+    private static DialogueManager Dialogue => DialogueManager.Instance;
+    private static GameManager Game => GameManager.Instance;
+    private static GoalManager Goals => GoalManager.Instance;
+
+    /// <summary>Lets the typewriter finish the line, then presses Return to go on.</summary>
+    private static void Next() => Do("wait 4", "key Return");
+
+    /// <summary>Starts the host and clicks New Game, which brings up the dialogue box and the other global UI.</summary>
+    private static void StartNewGame()
+    {
+        StartHost();
+        Do("click newGameButton");
+    }
+
+    /// <summary>A new game of that chapter, started as the chapter select screen would.</summary>
+    private static void StartChapter(int chapter)
+    {
+        StartNewGame();
+        Game.InitNewGame(chapter);
+        EngineHost.Step();
+    }
+
+    private static void EnterNobleDistrict(string port)
+    {
+        Game.currentPort = port;
+        SceneManager.LoadScene("NobleDistrictScene");
+        EngineHost.Step();
+    }
+
+    [Fact]
+    public void TwoLineDialogueAdvancesOnClickAndEndsOnce()
+    {
+        StartNewGame();
+        int ends = 0;
+        Dialogue.StartDialogue(null, new List<(string, string)> { ("A", "First line."), ("B", "Second line.") }, onComplete: () => ends++);
+
+        Do("mouse 0 0");
+        Assert.Equal("First line.", Dialogue.dialogueText.text);
+        Do("mouse 0 0");
+        Do("wait 2");
+        Assert.Equal("Second line.", Dialogue.dialogueText.text);
+        Assert.Equal(0, ends);
+        Do("mouse 0 0", "mouse 0 0", "mouse 0 0");
+        Assert.Equal(1, ends);
+        Assert.False(Dialogue.dialoguePanel.activeSelf);
+    }
+
+    [Fact]
+    public void StoryChoiceTakesTheBranchChosen()
+    {
+        StartNewGame();
+        StoryExecutor.Instance.StartStory(new List<StoryStep>
+        {
+            new StoryStep { type = "choice", text = "Ask", choices = new List<string> { "Yes", "No" } },
+            new StoryStep { type = "yes", command = "SetCurrentGoal", param = "Accepted" },
+            new StoryStep { type = "no", command = "SetCurrentGoal", param = "Declined" },
+        });
+        Do("click CancelButton");
+        Assert.Equal("Declined", Goals.currentGoalId);
+    }
+
+    [Fact]
+    public void LisbonTutorialWaitsForThePurchaseThenGivesTheLetter()
+    {
+        StartChapter(1);
+        Assert.Equal("FirstReturnToLisbon", Goals.currentGoalId);
+        Next(); Next();
+
+        PortEntryHandler.HandlePortEntry("Lisbon");
+        Next(); Next();
+        Assert.Equal("FollowNewManInstructions", Goals.currentGoalId);
+        Assert.True(Game.marketItemRestrictionActive);
+        Do("wait 5");
+        Assert.Equal("FollowNewManInstructions", Goals.currentGoalId);
+
+        StoryEventManager.Instance.TriggerEvent("BuyItem:Cheese");
+        Next(); Next();
+        Assert.True(Game.HasItem("LetterFromFather"));
+        Assert.False(Game.marketItemRestrictionActive);
+        Assert.Equal("ReadFathersLetter", Goals.currentGoalId);
+    }
+
+    [Fact]
+    public void VisitingPrinceHenryWithReportAzoresCompletesIt()
+    {
+        StartChapter(1);
+        Goals.SetCurrentGoal("ReportAzores");
+        EnterNobleDistrict("Lisbon");
+
+        Do("click PrinceHenry");
+        Next(); Next();
+        Assert.Contains("ReportAzores", Goals.achievedGoals);
+        Assert.Equal("CrossCapeBojador1", Goals.currentGoalId);
+        Assert.Equal(10, Game.Reputation);
+    }
+
+    [Fact]
+    public void IbrahimRihliTeachesSailControlFor500000AndRefusesWhenMoneyIsShort()
+    {
+        StartChapter(1);
+        EnterNobleDistrict("Algiers");
+
+        void VisitAndAgreeToPay(int money)
+        {
+            Game.money = money;
+            Do("click IbrahimRihli");
+            Next(); Next(); Next(); Next();
+            Do("click ConfirmButton");
+        }
+
+        VisitAndAgreeToPay(499999);
+        Assert.False(Game.HasSkill("SailControl"));
+        Assert.Equal(499999, Game.money);
+        Next();
+
+        VisitAndAgreeToPay(500000);
+        Assert.True(Game.HasSkill("SailControl"));
+        Assert.Equal(0, Game.money);
+    }
+
+    [Fact]
+    public void DeliveringIcelandSuppliesInTwoVisitsCompletesHelpIcelandTransport()
+    {
+        StartChapter(2);
+        Next(); Next();
+        EngineHost.Step();
+        Assert.Equal("SeaScene", Scene);
+
+        // GoIceland's end offers the task; accept it.
+        Goals.SetCurrentGoal("GoIceland");
+        Goals.CompleteGoal("GoIceland");
+        Do("click ConfirmButton");
+        Next();
+        Assert.Equal("HelpIcelandTransport", Goals.currentGoalId);
+
+        // Each arrival at Hofn comes from the sea; the port scene hands the arrival to PortEntryHandler.
+        void ArriveAtHofnAndSubmit()
+        {
+            SceneManager.LoadScene("SeaScene");
+            EngineHost.Step();
+            SceneManager.LoadScene("DialogScene");
+            EngineHost.Step();
+            PortEntryHandler.HandlePortEntry("Hofn");
+            Do("click ConfirmButton");
+        }
+
+        Game.AddCargo("Cheese", 60, 10);
+        Game.AddCargo("Beer", 40, 10);
+        Game.AddCargo("Oats", 30, 10);
+        ArriveAtHofnAndSubmit();
+        Assert.Equal("HelpIcelandTransport", Goals.currentGoalId);
+        Assert.Equal(30, Game.GetTask("HelpIcelandTransport").requirements.Find(r => r.itemKey == "Oats").delivered);
+
+        Game.AddCargo("Oats", 60, 10);
+        Game.AddCargo("Whisky", 50, 10);
+        Game.AddCargo("Coal", 40, 10);
+        ArriveAtHofnAndSubmit();
+        Assert.Contains("HelpIcelandTransport", Goals.achievedGoals);
+        Assert.Equal("ReportToToscanelli", Goals.currentGoalId);
+        Assert.Equal(10, Game.GetCargoCount("Oats"));
+        Assert.True(Game.HasItem("AncientArcticShipbuildingBook"));
+        Assert.Single(Game.GetSaveData().supplyTasks);
+    }
+
+    [Fact]
+    public void NobleAboveThePlayersReputationIsRefused()
+    {
+        StartChapter(1);
+        Goals.SetCurrentGoal("ReportGoldCoast");
+        EnterNobleDistrict("Lisbon");
+
+        Do("click AlfonsoV", "wait 4");
+        Assert.Equal("你的声望不足，无法拜访此人。", Dialogue.dialogueText.text);
+        Next();
+        Assert.Equal("ReportGoldCoast", Goals.currentGoalId);
+    }
+}
