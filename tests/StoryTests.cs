@@ -81,7 +81,7 @@ public class StoryTests : TestWorld
         Do("wait 5");
         Assert.Equal("FollowNewManInstructions", Goals.currentGoalId);
 
-        StoryEventManager.Instance.TriggerEvent("BuyItem:Cheese");
+        StoryEventManager.Instance.TriggerEvent("BuyItem:Wine");
         Next(); Next();
         Assert.True(Game.HasItem("LetterFromFather"));
         Assert.False(Game.marketItemRestrictionActive);
