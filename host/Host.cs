@@ -104,9 +104,12 @@ namespace GameHost
             return sb.ToString();
         }
 
+        /// <summary>NAME#n clicks the n-th of several active buttons of that name, in the order look lists them.</summary>
         private static string Click(string name)
         {
-            var button = Active<Button>().FirstOrDefault(b => b.gameObject.name == name);
+            int index = 0, hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) { name = name.Substring(0, hash); index--; }
+            var button = Active<Button>().Where(b => b.gameObject.name == name).ElementAtOrDefault(index);
             if (button != null)
             {
                 if (!button.interactable) return $"{name} is not interactable\n";
@@ -114,7 +117,7 @@ namespace GameHost
                 return "";
             }
             var handler = Active<MonoBehaviour>().OfType<IPointerClickHandler>()
-                .FirstOrDefault(h => ((Component)h).gameObject.name == name);
+                .Where(h => ((Component)h).gameObject.name == name).ElementAtOrDefault(index);
             if (handler == null) return $"no button {name}\n";
             handler.OnPointerClick(new PointerEventData(EventSystem.current));
             return "";
