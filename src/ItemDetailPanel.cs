@@ -14,10 +14,12 @@ public class ItemDetailPanel : MonoBehaviour
     public TMP_Text nameText;
     public TMP_Text descriptionText;
     public TMP_Text quantityText;
+    public Button closeButton;
 
     void Awake()
     {
         Instance = this;
+        closeButton.onClick.AddListener(() => panel.SetActive(false));
     }
 
     public void Show(ItemData item, int quantity)
