@@ -1,3 +1,4 @@
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -42,5 +43,9 @@ namespace GameHost
 
         public static Transform Canvas(string name = "Canvas", Transform parent = null) =>
             Add<Canvas>(name, parent).transform;
+
+        /// <summary>Sets a field the inspector shows, private [SerializeField] ones too.</summary>
+        public static void SetField(Object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -35,9 +35,9 @@ public class GlobalHintManager : MonoBehaviour
             Instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // Reparents under whichever Canvas is found first; with none, the object stays where
-            // it is.
-            Canvas mainCanvas = FindObjectOfType<Canvas>();
+            // Reparents under the persistent SystemUI's Canvas (a scene Canvas would take the hint
+            // down with its scene), else under whichever Canvas is found first.
+            Canvas mainCanvas = SystemUIManager.Instance != null ? SystemUIManager.Instance.GetComponent<Canvas>() : FindObjectOfType<Canvas>();
             if (mainCanvas != null)
                 transform.SetParent(mainCanvas.transform, false);
 

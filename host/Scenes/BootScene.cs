@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 
 namespace GameHost
@@ -13,7 +14,7 @@ namespace GameHost
         {
             Make.Add<GameManager>("GameManager");
             Make.Add<SceneTracker>("SceneTracker");
-            Make.Add<AudioManager>("AudioManager");
+            AddSceneBGMs(Make.Add<AudioManager>("AudioManager"));
             Make.Add<PortShipyardManager>("PortShipyardManager");
             Make.Add<GoalManager>("GoalManager");
             Make.Add<HeroManager>("HeroManager");
@@ -37,6 +38,23 @@ namespace GameHost
             boot.continueButton = Make.Button("continueButton", canvas);
             boot.copyrightNoticeButton = Make.Button("copyrightNoticeButton", canvas);
             boot.exitGameButton = Make.Button("exitGameButton", canvas);
+
+            // The TMP dropdown sample on a small panel of its own; the placeholder dropdown starts with nothing chosen.
+            var sample = Make.Add<DropdownSample>("DropdownSamplePanel", canvas);
+            var withPlaceholder = Make.Add<TMP_Dropdown>("DropdownWithPlaceholder", sample.transform);
+            withPlaceholder.value = -1;
+            Make.SetField(sample, "dropdownWithPlaceholder", withPlaceholder);
+            Make.SetField(sample, "dropdownWithoutPlaceholder", Make.Add<TMP_Dropdown>("DropdownWithoutPlaceholder", sample.transform));
+            Make.SetField(sample, "text", Make.Text("DropdownSampleText", sample.transform));
+            Make.Button("dropdownSampleButton", sample.transform, sample.OnButtonClick);
+        }
+
+        /// <summary>AudioManager's scene BGM list as the inspector holds it (clips in Resources/Sounds).</summary>
+        private static void AddSceneBGMs(AudioManager audio)
+        {
+            foreach (var (scene, clip) in new[] { ("BootScene", "BGM_Title"), ("ChapterSelectScene", "BGM_Title"), ("SeaScene", "BGM_Sea"),
+                         ("PortScene", "BGM_Port"), ("MarketScene", "BGM_Port"), ("BattleScene", "BGM_Battle"), ("DuelScene", "BGM_Battle") })
+                audio.sceneBGMs.Add(new AudioManager.SceneBGM { sceneName = scene, bgmClip = Resources.Load<AudioClip>("Sounds/" + clip), loop = true, volume = 1f });
         }
 
         public static GameObject ConfirmDialog()
