@@ -1,3 +1,4 @@
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -50,5 +51,9 @@ namespace GameHost
             Text("Label", button.transform, label);
             return button;
         }
+
+        /// <summary>Sets a field the inspector shows, private [SerializeField] ones too.</summary>
+        public static void SetField(Object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
