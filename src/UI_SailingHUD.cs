@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,10 +11,16 @@ public class UI_SailingHUD : MonoBehaviour
 
     [Header("理智条")]
     public Slider sanBar;
+    public TMP_Text sanText;
 
     void Awake()
     {
         Instance = this;
+    }
+
+    void Start()
+    {
+        UpdateSan(GameManager.Instance.sanValue / GameManager.Instance.sanMax);
     }
 
     /// <summary>
@@ -22,5 +29,6 @@ public class UI_SailingHUD : MonoBehaviour
     public void UpdateSan(float ratio)
     {
         if (sanBar != null) sanBar.value = ratio;
+        if (sanText != null) sanText.text = $"SAN {Mathf.RoundToInt(ratio * 100)}%";
     }
 }
