@@ -88,7 +88,6 @@ namespace GameHost
 
             var ship = Make.Add<ShipController>("PlayerShip");
             ship.gameObject.AddComponent<ShipAutoNavigator>();
-            ship.gameObject.AddComponent<SpriteRenderer>();
             ship.transform.position = Resources.Load<PortData>("Data/Ports/PortLisbon").seaSpawnPosition;
             ship.textSpawnPoint = Make.Obj("TextSpawnPoint", ship.transform).transform;
             if (floatingTextPrefab == null) floatingTextPrefab = FloatingTextPrefab();
