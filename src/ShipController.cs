@@ -93,8 +93,9 @@ public class ShipController : MonoBehaviour
         // 转向目标点，沿船头（up）前进，与 ShipAutoNavigator 相同；到达后停下
         Vector3 dir = moveTarget.Value - transform.position;
         if (dir.magnitude < 0.1f) { moveTarget = null; return; }
-        transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(Vector3.forward, dir), rotationSpeed * Time.deltaTime);
-        if (Quaternion.Angle(transform.rotation, Quaternion.LookRotation(Vector3.forward, dir)) < 3f)
+        Quaternion targetRot = Quaternion.LookRotation(Vector3.forward, dir);
+        transform.rotation = Quaternion.RotateTowards(transform.rotation, targetRot, rotationSpeed * Time.deltaTime);
+        if (Quaternion.Angle(transform.rotation, targetRot) < 3f)
             transform.position += transform.up * Mathf.Min(CalculateCurrentSpeed() * Time.deltaTime, dir.magnitude);
     }
 

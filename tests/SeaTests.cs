@@ -20,7 +20,7 @@ public class SeaTests : TestWorld
 
     private static Vector3 PortPosition(string key) => GameObject.Find(key).transform.position;
 
-    /// <summary>Puts the ship inside a port's area so PortUI opens, as sailing there would.</summary>
+    /// <summary>Puts the ship at the centre of a port or sea event area, as sailing there would, and runs a frame.</summary>
     private static void SailInto(ShipController ship, string name)
     {
         ship.transform.position = GameObject.Find(name).transform.position;
