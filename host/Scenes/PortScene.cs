@@ -5,7 +5,6 @@ namespace GameHost
     /// <summary>PortScene: the port's texts, the four feature buttons, Back, and the supply panel prefab Back opens (area E).</summary>
     public static class PortScene
     {
-        private static GameObject supplyConfirm;
 
         public static void Build()
         {
@@ -21,18 +20,8 @@ namespace GameHost
             port.tavernButton = Make.LabelButton("tavernButton", canvas, "酒馆");
             port.nobleDistrictButton = Make.LabelButton("nobleDistrictButton", canvas, "贵族区");
             port.backButton = Make.LabelButton("backButton", canvas, "出航");
-            port.supplyConfirmPrefab = SupplyConfirm();
+            port.supplyConfirmPrefab = SeaScene.SupplyConfirmPanel();
         }
 
-        /// <summary>The supply panel prefab PortSceneManager (and PortUI) instantiate under the Canvas.</summary>
-        public static GameObject SupplyConfirm()
-        {
-            if (supplyConfirm != null) return supplyConfirm;
-            supplyConfirm = EngineHost.CreatePrefab("SupplyConfirmPanel");
-            supplyConfirm.AddComponent<RectTransform>();
-            supplyConfirm.AddComponent<SupplyConfirmPanel>();
-            Make.Text("Title", supplyConfirm.transform, "出航补给");
-            return supplyConfirm;
-        }
     }
 }
