@@ -164,25 +164,25 @@ namespace GameHost
         /// <summary>One SeaEventManager per SeaEvent class, over a circle of the given radius in degrees.</summary>
         private static void BuildEvents()
         {
-            const string ch1 = "Chapter:1", ch2 = "Chapter:2";
+            const string ch1 = "Chapter:1";
             Event<CapeBojadorEvent>(26.1f, -14.5f, 1.5f, ch1, Scripted);
             Event<CaboVerdeWindEvent>(14.7f, -17.5f, 1f, ch1, Scripted);
             Event<CapeOfGoodHopeEvent>(-30f, 13f, 2f, ch1, Scripted);
-            Event<ArguinEvent>(20.6f, -16.5f, 0.8f, ch1);
-            Event<AzoresEvent>(38.5f, -28f, 2f, ch1 + "&Goal:ExploreAtlanticIslands");
-            Event<SenegalEvent>(15.9f, -16.6f, 0.6f, ch1);
-            Event<GambiaRiverEvent>(13.4f, -16.8f, 0.6f, ch1);
-            Event<GuineaBissauIslandsEvent>(11.3f, -16.2f, 0.8f, ch1);
-            Event<SierraLeoneEvent>(8.4f, -13.4f, 0.8f, ch1);
-            Event<GoldCoastEvent>(5f, -1.5f, 1f, ch1);
-            Event<CongoRiverEvent>(-6f, 12f, 1f, ch1);
-            Event<LuandaEvent>(-8.8f, 13f, 0.8f, ch1);
-            Event<CalmTheCrew>(27f, -40f, 3f, ch2);
-            Event<MirageOfAtlantic>(25.5f, -30f, 3f, ch2);
-            Event<SeaWithoutWind>(25f, -55f, 3f, ch2);
-            Event<GhostShip>(40f, -45f, 3f, ch2);
-            Event<MeetJohnIIFromCarib>(38.8f, -11f, 1.5f, ch2);
-            Event<EnteringNorthSeaEvent>(54f, 3f, 2f, ch2);
+            Event<ArguinEvent>(20.6f, -16.5f, 0.8f, "Goal:ExploreNWCoastAfrica_Arguin");
+            Event<AzoresEvent>(38.5f, -28f, 2f, "Goal:ExploreAtlanticIslands");
+            Event<SenegalEvent>(15.9f, -16.6f, 0.6f, "Goal:ExploreNWCoastAfrica_Senegal");
+            Event<GambiaRiverEvent>(13.4f, -16.8f, 0.6f, "Goal:ExploreNWCoastAfrica_Gambia");
+            Event<GuineaBissauIslandsEvent>(11.3f, -16.2f, 0.8f, "Goal:ExploreNWCoastAfrica_GuineaBissau");
+            Event<SierraLeoneEvent>(8.4f, -13.4f, 0.8f, "Goal:ExploreNWCoastAfrica_SierraLeone");
+            Event<GoldCoastEvent>(5f, -1.5f, 1f, "Goal:ExploreNWCoastAfrica_GoldCoast");
+            Event<CongoRiverEvent>(-6f, 12f, 1f, "Goal:ExploreSWCoastAfrica_CongoRiver");
+            Event<LuandaEvent>(-8.8f, 13f, 0.8f, "Goal:ExploreSWCoastAfrica_Angola");
+            Event<CalmTheCrew>(27f, -40f, 3f, "Goal:CalmTheCrew");
+            Event<MirageOfAtlantic>(25.5f, -30f, 3f, "Goal:AtlanticHeart");
+            Event<SeaWithoutWind>(25f, -55f, 3f, "Goal:SailSouthwest");
+            Event<GhostShip>(40f, -45f, 3f, "Goal:GoIceland");
+            Event<MeetJohnIIFromCarib>(38.8f, -11f, 1.5f, "Goal:ReturnToOldWorld");
+            Event<EnteringNorthSeaEvent>(54f, 3f, 2f, "Goal:GoNorthEuropeClue");
             Event<ShowImageEvent>(36.5f, -10.4f, 1f, "", e =>
             {
                 e.eventName = "SeaChartShown";
