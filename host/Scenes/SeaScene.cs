@@ -200,6 +200,8 @@ namespace GameHost
                 e.maxRansom = 800;
                 e.fleet.Add(new PirateEvent.FleetEntry { shipId = "LightSchooner", count = 2 });
                 e.fleet.Add(new PirateEvent.FleetEntry { shipId = "CombatCaravel", count = 1 });
+                e.tradeItemLoots.Add(new TradeItemLoot { id = "Wine", maxQuantity = 40, probability = 0.8f });
+                e.tradeItemLoots.Add(new TradeItemLoot { id = "Carpet", maxQuantity = 10, probability = 0.5f });
             });
             Event<SystemDialogueEvent>(33f, -13.5f, 1.5f, "", e =>
             {
