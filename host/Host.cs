@@ -101,6 +101,8 @@ namespace GameHost
                 sb.AppendLine($"  text {text.gameObject.name}: {text.text.Replace("\n", " / ")}");
             foreach (var button in Active<Button>())
                 sb.AppendLine($"  button {button.gameObject.name}{(button.interactable ? "" : " (not interactable)")}");
+            foreach (var card in Active<MonoBehaviour>().OfType<IPointerClickHandler>())
+                sb.AppendLine($"  card {((Component)card).gameObject.name}");
             return sb.ToString();
         }
 

@@ -62,7 +62,6 @@ public class NobleDistrictSceneManager : MonoBehaviour
     void CreateNobleCard(NobleData noble)
     {
         GameObject card = Instantiate(nobleCardPrefab, nobleListParent);
-        card.name = noble.nobleId;
 
         // 获取 NobleCard 脚本并初始化
         var nobleCard = card.GetComponent<NobleCard>();

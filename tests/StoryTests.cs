@@ -95,7 +95,7 @@ public class StoryTests : TestWorld
         Goals.SetCurrentGoal("ReportAzores");
         EnterNobleDistrict("Lisbon");
 
-        Do("click PrinceHenry");
+        Do("click NobleCard(Clone)#2");
         Next(); Next();
         Assert.Contains("ReportAzores", Goals.achievedGoals);
         Assert.Equal("CrossCapeBojador1", Goals.currentGoalId);
@@ -111,7 +111,7 @@ public class StoryTests : TestWorld
         void VisitAndAgreeToPay(int money)
         {
             Game.money = money;
-            Do("click IbrahimRihli");
+            Do("click NobleCard(Clone)#1");
             Next(); Next(); Next(); Next();
             Do("click ConfirmButton");
         }
@@ -177,7 +177,7 @@ public class StoryTests : TestWorld
         Goals.SetCurrentGoal("ReportGoldCoast");
         EnterNobleDistrict("Lisbon");
 
-        Do("click AlfonsoV", "wait 4");
+        Do("click NobleCard(Clone)#3", "wait 4");
         Assert.Equal("你的声望不足，无法拜访此人。", Dialogue.dialogueText.text);
         Next();
         Assert.Equal("ReportGoldCoast", Goals.currentGoalId);
