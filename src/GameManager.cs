@@ -373,6 +373,9 @@ public class GameManager : PersistentSingleton<GameManager>
 
     public void LoadFromSaveData(SaveData data)
     {
+        // 读档或新开局时航海时间流重新开始（战败时战斗的冻结还未解除）
+        WorldFlowManager.Instance.ResumeAll();
+        WorldFlowManager.Instance.LockSanDecay(false);
         currentChapterIndex = data.currentChapterIndex;
         money = data.money;
         Reputation = data.reputation;

@@ -89,6 +89,11 @@ public class BattleDuelTests : TestWorld
         RunUntil(() => Object.FindObjectOfType<DuelDefeatUI>() != null);
         Assert.Single(Object.FindObjectsOfType<DuelDefeatUI>());
         Assert.Contains("button restartButton", Do("look"));
+
+        // Restarting starts the chapter's days at sea afresh: the battle's freeze does not outlive it.
+        Do("click restartButton");
+        EngineHost.Run(WorldFlowManager.Instance.secondsPerDay);
+        Assert.Equal(("SeaScene", 1), (Scene, GameManager.Instance.daysAtSea));
     }
 
     /// <summary>The mutiny WorldFlowManager raises: the duel scene over the sea.</summary>
