@@ -99,6 +99,8 @@ namespace GameHost
             sb.AppendLine("scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             foreach (var text in Active<TMP_Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)))
                 sb.AppendLine($"  text {text.gameObject.name}: {text.text.Replace("\n", " / ")}");
+            foreach (var field in Active<TMP_InputField>())
+                sb.AppendLine($"  input {field.gameObject.name}: {field.text}");
             foreach (var button in Active<Button>())
                 sb.AppendLine($"  button {button.gameObject.name}{(button.interactable ? "" : " (not interactable)")}");
             foreach (var card in Active<MonoBehaviour>().OfType<IPointerClickHandler>())
