@@ -86,6 +86,17 @@ public class GameStateTests : TestWorld
     }
 
     [Fact]
+    public void SceneChecksCompleteTheLongTermGoalButNeverAGoalWithoutCondition()
+    {
+        NewGame(1);
+        GoalManager.Instance.SetLongTermGoal("FindChina");
+        GameManager.Instance.currentPort = "ChinaPort";
+        LoadScene("SeaScene");
+        Assert.Contains("FindChina", GoalManager.Instance.achievedGoals);
+        Assert.DoesNotContain("FirstReturnToLisbon", GoalManager.Instance.achievedGoals);
+    }
+
+    [Fact]
     public void RestartAfterDefeatStartsTheChapterAgain()
     {
         NewGame(2);
