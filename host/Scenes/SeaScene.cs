@@ -189,7 +189,7 @@ namespace GameHost
                 e.triggerOnlyOnce = true;
                 e.image = Resources.Load<Sprite>("Images/SeaChart");
             });
-            Event<PirateEvent>(34.5f, -11.6f, 1.5f, "", e =>
+            Event<PirateEvent>(36.7f, -7.4f, 1.5f, "", e =>
             {
                 e.eventName = "MoorishPirates";
                 e.description = "一支摩尔海盗船队拦住了去路！";
