@@ -125,9 +125,8 @@ namespace GameHost
             ui.recruitButton = Make.Button("recruitButton", panel);
             ui.sailButton = Make.Button("sailButton", panel);
             ui.tradingCenterButton = Make.Button("tradingCenterButton", panel);
-            if (supplyPrefab == null) supplyPrefab = SupplyConfirmPanel();
             if (recruitPrefab == null) recruitPrefab = RecruitPopup();
-            ui.supplyConfirmPrefab = supplyPrefab;
+            ui.supplyConfirmPrefab = SupplyConfirmPanel();
             ui.recruitPopupPrefab = recruitPrefab;
         }
 
@@ -241,8 +240,14 @@ namespace GameHost
             return root;
         }
 
-        /// <summary>The supply panel PortUI (and the port's back button) instantiate under the Canvas.</summary>
-        public static GameObject SupplyConfirmPanel() => Popup<SupplyConfirmPanel>("SupplyConfirmPanel", (panel, root) =>
+        /// <summary>The supply panel PortUI (and the port's back button) instantiate under the Canvas, made once.</summary>
+        public static GameObject SupplyConfirmPanel()
+        {
+            if (supplyPrefab == null) supplyPrefab = BuildSupplyConfirmPanel();
+            return supplyPrefab;
+        }
+
+        private static GameObject BuildSupplyConfirmPanel() => Popup<SupplyConfirmPanel>("SupplyConfirmPanel", (panel, root) =>
         {
             panel.tipText = Make.Text("SupplyTip", root);
             panel.inputField = Make.Add<TMP_InputField>("supplyInput", root);
