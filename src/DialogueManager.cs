@@ -41,8 +41,8 @@ public class DialogueManager : MonoBehaviour
 
     private int totalLines;
     /// <summary>
-    /// While true, mouse clicks no longer advance text, so a click on a choice button does not also
-    /// skip the prompt. The Return key still advances.
+    /// While true, neither mouse clicks nor the Return key advance text, so the prompt stays until
+    /// one of the choice buttons answers it.
     /// </summary>
     private bool isChoiceActive = false; // 添加一个标志来跟踪选项菜单状态
 
@@ -76,7 +76,7 @@ public class DialogueManager : MonoBehaviour
     void Update()
     {
         // 如果面板在前台激活，才监听鼠标左键或回车键
-        if (dialoguePanel.activeSelf && (Input.GetKeyDown(KeyCode.Return) || (Input.GetMouseButtonDown(0) && !isChoiceActive)))
+        if (dialoguePanel.activeSelf && !isChoiceActive && (Input.GetKeyDown(KeyCode.Return) || Input.GetMouseButtonDown(0)))
         {
             // 交给统一逻辑判断是“点击继续”还是“打断打字”
             HandleDialogueAdvance();

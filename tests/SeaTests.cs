@@ -87,6 +87,7 @@ public class SeaTests : TestWorld
     public void AnExclusiveEventBlocksAnotherUntilItCompletesAndAOnceOnlyEventNeverFiresTwice()
     {
         var ship = StartAtSea();
+        Do("wait 2", "key Return", "wait 2", "key Return");
         var manager = GameObject.Find("SystemDialogueEvent").GetComponent<SeaEventManager>();
         var madeira = (SystemDialogueEvent)manager.events[0];
         madeira.eventType = SeaEventType.Exclusive;

@@ -54,7 +54,7 @@ public class StoryTests : TestWorld
     }
 
     [Fact]
-    public void StoryChoiceTakesTheBranchChosen()
+    public void StoryChoiceStaysOpenOnReturnAndTakesTheBranchChosen()
     {
         StartNewGame();
         StoryExecutor.Instance.StartStory(new List<StoryStep>
@@ -63,6 +63,8 @@ public class StoryTests : TestWorld
             new StoryStep { type = "yes", command = "SetCurrentGoal", param = "Accepted" },
             new StoryStep { type = "no", command = "SetCurrentGoal", param = "Declined" },
         });
+        Do("wait 1", "key Return");
+        Assert.True(Dialogue.cancelButton.gameObject.activeInHierarchy);
         Do("click CancelButton");
         Assert.Equal("Declined", Goals.currentGoalId);
     }
@@ -75,14 +77,18 @@ public class StoryTests : TestWorld
         Next(); Next();
 
         PortEntryHandler.HandlePortEntry("Lisbon");
-        Next(); Next();
+        Next(); Do("wait 4");
         Assert.Equal("FollowNewManInstructions", Goals.currentGoalId);
         Assert.True(Game.marketItemRestrictionActive);
-        Do("wait 5");
-        Assert.Equal("FollowNewManInstructions", Goals.currentGoalId);
 
+        // The market's trend hint takes the place of 「进入市场，买入葡萄酒。」, and the wine is bought before either is read;
+        // the line comes back after the hint.
+        Assert.Equal("进入市场，买入葡萄酒。", Dialogue.dialogueText.text);
+        Dialogue.ShowSystemMessage("今天市面冷清，货卖不上价。");
         StoryEventManager.Instance.TriggerEvent("BuyItem:Wine");
-        Next(); Next();
+        Next(); Do("wait 4");
+        Assert.Equal("进入市场，买入葡萄酒。", Dialogue.dialogueText.text);
+        Next(); Next(); Next();
         Assert.True(Game.HasItem("LetterFromFather"));
         Assert.False(Game.marketItemRestrictionActive);
         Assert.Equal("ReadFathersLetter", Goals.currentGoalId);
@@ -92,6 +98,7 @@ public class StoryTests : TestWorld
     public void VisitingPrinceHenryWithReportAzoresCompletesIt()
     {
         StartChapter(1);
+        Next(); Next();
         Goals.SetCurrentGoal("ReportAzores");
         EnterNobleDistrict("Lisbon");
 
@@ -163,6 +170,10 @@ public class StoryTests : TestWorld
         Game.AddCargo("Whisky", 50, 10);
         Game.AddCargo("Coal", 40, 10);
         ArriveAtHofnAndSubmit();
+        // The story's line waits for the five progress lines shown in the same frame.
+        for (int i = 0; i < 5; i++) Next();
+        Do("wait 4");
+        Assert.Equal("物资都送到了。他们送了我一本古老的造船书。", Dialogue.dialogueText.text);
         Assert.Contains("HelpIcelandTransport", Goals.achievedGoals);
         Assert.Equal("ReportToToscanelli", Goals.currentGoalId);
         Assert.Equal(10, Game.GetCargoCount("Oats"));
