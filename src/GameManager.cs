@@ -77,13 +77,11 @@ public class GameManager : PersistentSingleton<GameManager>
         { 2, ("PauloToscanelliLecture", 1474) },
     };
 
-    private List<RuntimeShipyardEntry> startShipyards;   // 开机时的船厂，新游戏从它开始
-    private List<SerializableKeyValue> startTechLevels;
+    private string[] startShipyardPorts;   // 开机时有船厂的港口，新游戏照开机时一样从 Resources 建起它们的船厂
 
     void Start()
     {
-        startShipyards = PortShipyardManager.Instance.ExportToList();
-        startTechLevels = ToPairs(PortShipyardManager.Instance.ExportTechLevels());
+        startShipyardPorts = PortShipyardManager.Instance.ExportTechLevels().Keys.ToArray();
     }
 
     // ===== 新游戏 =====
@@ -91,7 +89,7 @@ public class GameManager : PersistentSingleton<GameManager>
     {
         ChapterMeta meta = ChapterDatabase.Meta[chapter];
         var start = chapterStarts[chapter];
-        // 新游戏 = 读取一份空白存档（首个目标、资金、补给与日期）；音量沿用当前的
+        // 新游戏 = 读取一份空白存档（首个目标、资金、补给、日期与起初不可见的港口）；音量沿用当前的
         LoadFromSaveData(new SaveData
         {
             currentChapterIndex = chapter,
@@ -104,11 +102,11 @@ public class GameManager : PersistentSingleton<GameManager>
             supply = startSupply,
             lastShipRotation = Quaternion.identity,
             currentGoalId = start.firstGoal,
-            runtimeShipyardList = startShipyards,
-            portTechLevels = startTechLevels,
+            lockedPorts = Resources.LoadAll<PortData>("Data/Ports").Where(p => !p.isInitiallyVisible).Select(p => p.portKey).ToList(),
             bgmVolume = AudioManager.Instance.bgmVolume,
             sfxVolume = AudioManager.Instance.sfxVolume
         });
+        PortShipyardManager.Instance.InitFromResources(startShipyardPorts);
         // 开局船队：一艘船，水手满员
         var ship = new ShipInstance(Resources.Load<ShipData>(startShipPath));
         ship.assignedSailors = currentSailors = ship.data.maxSailors;

@@ -125,4 +125,11 @@ public class GameStateTests : TestWorld
         Assert.True(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Market"));
         Assert.False(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Tavern"));
     }
+
+    [Fact]
+    public void ANewGamesShipyardOffersNoShipAboveItsTechLevel()
+    {
+        NewGame(1);
+        Assert.DoesNotContain(PortShipyardManager.Instance.GetShipsForPort("Seville"), s => s.ship.name == "Carrack");
+    }
 }

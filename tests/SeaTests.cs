@@ -174,4 +174,17 @@ public class SeaTests : TestWorld
         Assert.Equal("PortScene", Scene);
         Assert.Equal("LasPalmas", GameManager.Instance.currentPort);
     }
+
+    [Fact]
+    public void CapeTownStaysShutUntilTheCapeOfGoodHopeUnlocksIt()
+    {
+        var ship = StartAtSea();
+        Assert.Contains("CapeTown", GameManager.Instance.GetSaveData().lockedPorts);
+        SailInto(ship, "CapeTown");
+        Assert.False(PortUI.Instance.panel.activeSelf);
+
+        StoryEventManager.Instance.TriggerEvent("UnlockPort:CapeTown");
+        EngineHost.Step();
+        Assert.True(PortUI.Instance.panel.activeSelf);
+    }
 }
