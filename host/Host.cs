@@ -65,8 +65,10 @@ namespace GameHost
                 case "click": result = Click(arg); break;
                 case "type":
                     var field = Active<TMP_InputField>().FirstOrDefault(f => f.gameObject.name == parts.ElementAtOrDefault(1));
-                    if (field == null) return $"no input field {parts.ElementAtOrDefault(1)}\n";
-                    field.text = parts.Length > 2 ? parts[2] : "";
+                    var dropdown = Active<TMP_Dropdown>().FirstOrDefault(d => d.gameObject.name == parts.ElementAtOrDefault(1));
+                    if (field != null) field.text = parts.Length > 2 ? parts[2] : "";
+                    else if (dropdown != null && int.TryParse(parts.ElementAtOrDefault(2), out int option)) dropdown.value = option;
+                    else return $"no input field or dropdown {parts.ElementAtOrDefault(1)}, or no option number\n";
                     break;
                 case "key":
                     if (!Enum.TryParse(arg, true, out KeyCode key)) return $"unknown key {arg}\n";
@@ -101,6 +103,8 @@ namespace GameHost
                 sb.AppendLine($"  text {text.gameObject.name}: {text.text.Replace("\n", " / ")}");
             foreach (var field in Active<TMP_InputField>())
                 sb.AppendLine($"  input {field.gameObject.name}: {field.text}");
+            foreach (var dropdown in Active<TMP_Dropdown>())
+                sb.AppendLine($"  dropdown {dropdown.gameObject.name}: {dropdown.value}");
             foreach (var button in Active<Button>())
                 sb.AppendLine($"  button {button.gameObject.name}{(button.interactable ? "" : " (not interactable)")}");
             foreach (var card in Active<MonoBehaviour>().OfType<IPointerClickHandler>())

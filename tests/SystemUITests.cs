@@ -146,7 +146,6 @@ public class SystemUITests : TestWorld
         StartHost();
         Assert.Contains("Error: Please make a selection", Do("click dropdownSampleButton", "look"));
 
-        Object.FindObjectsOfType<TMP_Dropdown>().First(d => d.name == "DropdownWithPlaceholder").value = 2;
-        Assert.Contains("Selected values: / 0 - 2", Do("click dropdownSampleButton", "look"));
+        Assert.Contains("Selected values: / 0 - 2", Do("type DropdownWithPlaceholder 2", "click dropdownSampleButton", "look"));
     }
 }
