@@ -81,19 +81,26 @@ public class BattleDuelTests : TestWorld
     }
 
     [Fact]
-    public void LosingEveryShipOpensTheDefeatScreen()
+    public void LosingEveryShipOpensTheDefeatScreenAndRestartStartsTheChapterAgain()
     {
         var gm = NewGameAtSea("LightSchooner");
+        GoalManager.Instance.CompleteGoal("FirstReturnToLisbon");
+        GoalManager.Instance.SetLongTermGoal("FindChina");
+        gm.money = 1;
         StartBattle("Carrack", 2, new LootResult());
 
         RunUntil(() => Object.FindObjectOfType<DuelDefeatUI>() != null);
         Assert.Single(Object.FindObjectsOfType<DuelDefeatUI>());
         Assert.Contains("button restartButton", Do("look"));
 
-        // Restarting starts the chapter's days at sea afresh: the battle's freeze does not outlive it.
         Do("click restartButton");
+        Assert.Equal("FirstReturnToLisbon", GoalManager.Instance.GetCurrentGoalId());
+        Assert.Null(GoalManager.Instance.longTermGoalId);
+        Assert.Empty(GoalManager.Instance.achievedGoals);
+        Assert.Equal(gm.startMoney, gm.money);
+        // Restarting starts the chapter's days at sea afresh: the battle's freeze does not outlive it.
         EngineHost.Run(WorldFlowManager.Instance.secondsPerDay);
-        Assert.Equal(("SeaScene", 1), (Scene, GameManager.Instance.daysAtSea));
+        Assert.Equal(("SeaScene", 1), (Scene, gm.daysAtSea));
     }
 
     /// <summary>The mutiny WorldFlowManager raises: the duel scene over the sea.</summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>New game and chapter select, save and continue, goals, defeat screen (area B).</summary>
+/// <summary>New game and chapter select, save and continue, goals (area B).</summary>
 public class GameStateTests : TestWorld
 {
     private static void NewGame(int chapter)
@@ -17,26 +17,13 @@ public class GameStateTests : TestWorld
         EngineHost.Step();
     }
 
-    /// <summary>Leaves PortScene through SceneController (which saves), quits, starts the program again and clicks Continue.</summary>
-    private static void SaveInPortThenContinue()
+    [Fact]
+    public void ChoosingAChapterStartsItInItsFirstScene()
     {
-        LoadScene("PortScene");
-        new GameObject("SceneController").AddComponent<SceneController>().LoadScene("SeaScene");
-        EngineHost.Step();
-        EngineHost.Reset();
-        StartHost();
-        Do("click continueButton");
-    }
-
-    [Theory]
-    [InlineData(1, "SeaScene", "FirstReturnToLisbon", "GilDeAeolia")]
-    [InlineData(2, "DialogScene", "PauloToscanelliLecture", "ChristopherColen")]
-    public void ChoosingAChapterStartsItInItsFirstScene(int chapter, string scene, string goal, string hero)
-    {
-        NewGame(chapter);
-        Assert.Equal(scene, Scene);
-        Assert.Equal(goal, GoalManager.Instance.GetCurrentGoalId());
-        Assert.Equal(hero, HeroManager.Instance.heroId);
+        NewGame(2);
+        Assert.Equal("DialogScene", Scene);
+        Assert.Equal("PauloToscanelliLecture", GoalManager.Instance.GetCurrentGoalId());
+        Assert.Equal("ChristopherColen", HeroManager.Instance.heroId);
         var gm = GameManager.Instance;
         Assert.Single(gm.ownedShips);
         Assert.Equal(gm.GetTotalFleetMaxSailors(), gm.currentSailors);
@@ -53,8 +40,14 @@ public class GameStateTests : TestWorld
         gm.LearnSkill("ExpandProcurement");
         gm.money = 4321;
         GoalManager.Instance.CompleteGoal("FirstReturnToLisbon");
+        PortUnlockManager.Instance.UnlockFeature("Lisbon", "Market");
 
-        SaveInPortThenContinue();
+        // Saves in port with the system UI's save button, quits, starts the program again and clicks Continue.
+        LoadScene("PortScene");
+        Do("click saveButton");
+        EngineHost.Reset();
+        StartHost();
+        Do("click continueButton");
 
         gm = GameManager.Instance;
         Assert.Equal("PortScene", Scene);
@@ -67,6 +60,8 @@ public class GameStateTests : TestWorld
         Assert.Equal("FollowNewManInstructions", GoalManager.Instance.GetCurrentGoalId());
         Assert.Equal(new[] { "FirstReturnToLisbon" }, GoalManager.Instance.achievedGoals);
         Assert.Equal("GilDeAeolia", HeroManager.Instance.heroId);
+        Assert.True(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Market"));
+        Assert.False(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Tavern"));
     }
 
     [Fact]
@@ -94,35 +89,5 @@ public class GameStateTests : TestWorld
         LoadScene("SeaScene");
         Assert.Contains("FindChina", GoalManager.Instance.achievedGoals);
         Assert.DoesNotContain("FirstReturnToLisbon", GoalManager.Instance.achievedGoals);
-    }
-
-    [Fact]
-    public void RestartAfterDefeatStartsTheChapterAgain()
-    {
-        NewGame(2);
-        GoalManager.Instance.CompleteGoal("PauloToscanelliLecture");
-        GameManager.Instance.money = 1;
-        LoadScene("SeaScene");
-
-        Object.Instantiate(Resources.Load<GameObject>("Prefabs/DuelDefeatUI")).GetComponent<DuelDefeatUI>().Setup();
-        Do("click restartButton");
-
-        Assert.Equal("DialogScene", Scene);
-        Assert.Equal("PauloToscanelliLecture", GoalManager.Instance.GetCurrentGoalId());
-        Assert.Null(GoalManager.Instance.longTermGoalId);
-        Assert.Empty(GoalManager.Instance.achievedGoals);
-        Assert.Equal(GameManager.Instance.startMoney, GameManager.Instance.money);
-    }
-
-    [Fact]
-    public void UnlockedFeatureSurvivesSaveAndLoad()
-    {
-        NewGame(1);
-        PortUnlockManager.Instance.UnlockFeature("Lisbon", "Market");
-
-        SaveInPortThenContinue();
-
-        Assert.True(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Market"));
-        Assert.False(PortUnlockManager.Instance.IsFeatureUnlocked("Lisbon", "Tavern"));
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
@@ -56,27 +55,16 @@ public class TitleAndSaveTests : TestWorld
     }
 
     [Fact]
-    public void SaveWritesOnlyInSavableScenesAndLoadGivesTheSameData()
+    public void SaveWritesOnlyInSavableScenes()
     {
         StartHost();
-        SaveManager.SaveGame();
+        Do("click newGameButton", "click saveButton");
+        Assert.Equal("ChapterSelectScene", Scene);
         Assert.False(File.Exists(SaveFile));
 
         SceneManager.LoadScene("PortScene");
         EngineHost.Step();
-        var gm = GameManager.Instance;
-        gm.money = 1234;
-        gm.lastShipPosition = new Vector3(1.5f, -2f, 0f);
-        gm.lastShipRotation = Quaternion.Euler(0, 0, 90);
-        gm.lockedPorts.Add("Ceuta");
-        SaveManager.SaveGame();
-
-        SaveData saved = GameManager.Instance.GetSaveData();
-        SaveData loaded = SaveManager.LoadGame();
-        Assert.Equal(1234, loaded.money);
-        Assert.Equal(saved.lastShipPosition, loaded.lastShipPosition);
-        Assert.Equal(saved.lastShipRotation, loaded.lastShipRotation);
-        Assert.Equal(new List<string> { "Ceuta" }, loaded.lockedPorts);
-        Assert.Equal("PortScene", loaded.currentScene);
+        Do("click saveButton");
+        Assert.True(File.Exists(SaveFile));
     }
 }
