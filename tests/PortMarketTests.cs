@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -42,6 +43,9 @@ public class PortMarketTests : TestWorld
     /// <summary>The market list entry showing that good, as the player sees it.</summary>
     private static Transform Entry(string key) => Market.itemListParent.Cast<Transform>()
         .First(e => Text(e, "Name") == Good(key).itemName.GetLocalizedString());
+
+    /// <summary>The price the market's list shows for that good ("价格 N").</summary>
+    private static int Price(string key) => int.Parse(Text(Entry(key), "Price").Split(' ').Last());
 
     private static void Buy(string key, int quantity)
     {
@@ -125,13 +129,35 @@ public class PortMarketTests : TestWorld
     [Fact]
     public void ACultureSpecificGoodSellsHigherOutsideItsOriginRegions()
     {
-        StartHost();
-        var market = Resources.Load<PortMarketData>("Data/Markets/MarketLisbon");
-        float atHome = GM.CalculateSellPrice(Good("Whisky"), 1, market, SeaRegion.NorthernEurope);
-        float abroad = GM.CalculateSellPrice(Good("Whisky"), 1, market, SeaRegion.Iberia);
-        Assert.True(abroad > atHome);
-        Assert.Equal(GM.CalculateSellPrice(Good("Cheese"), 1, market, SeaRegion.NorthernEurope),
-            GM.CalculateSellPrice(Good("Cheese"), 1, market, SeaRegion.Iberia));
+        // Whisky comes from northern Europe; wool, which has no origin, is the yardstick in each market.
+        NewGameDockedAt("Rotterdam", 100);
+        GM.AddCargo("Whisky", 10, 60);
+        GM.AddCargo("Wool", 10, 35);
+        Do("click marketButton");
+        float atHome = (float)Price("Whisky") / Price("Wool");
+
+        Do("click OutButton");
+        DockAt("Lisbon");
+        Do("click marketButton");
+        float abroad = (float)Price("Whisky") / Price("Wool");
+        Assert.InRange(abroad / atHome, 1.4f, 1.6f);   // ×1.5, give or take the rounding of each price
+    }
+
+    [Fact]
+    public void MarketIntelLoadedWithASaveChangesThePriceUntilItsLastDay()
+    {
+        int WhiskyPriceInLisbonOn(int day)
+        {
+            var save = new SaveData { heroId = "GilDeAeolia", currentScene = "MarketScene", currentPort = "Lisbon", lastPortVisited = "Lisbon", year = 1433, month = 1, day = day };
+            save.cargoList.Add(new SerializableCargo("Whisky", 10, 600));
+            save.lastPortTrendList.Add(new SerializableKeyValue("Lisbon", 100));
+            save.marketIntelList.Add(new SerializableMarketIntel { itemKey = "Whisky", portKey = "Lisbon", multiplier = 2f, startDateInt = 14330101, durationDays = 3 });
+            File.WriteAllText(Path.Combine(SaveFolder, "savegame.json"), JsonUtility.ToJson(save));
+            StartHost();
+            Do("click continueButton");
+            return Price("Whisky");
+        }
+        Assert.Equal(2 * WhiskyPriceInLisbonOn(4), WhiskyPriceInLisbonOn(3));
     }
 
     [Fact]
@@ -141,10 +167,10 @@ public class PortMarketTests : TestWorld
         GM.LearnSkill("TrendPromotion");
         GM.AddCargo("Cork", 10, 25);
         Do("click marketButton");
-        int before = int.Parse(Text(Entry("Cork"), "Price").Split(' ').Last());
+        int before = Price("Cork");
         Do("click PromotionButton", "click PromotionConfirmButton");
 
-        Assert.True(int.Parse(Text(Entry("Cork"), "Price").Split(' ').Last()) > before);
+        Assert.True(Price("Cork") > before);
         Assert.Contains("PromotionButton (not interactable)", Do("look"));
 
         Do("click OutButton", "click marketButton");
