@@ -21,7 +21,4 @@ public class ShipData : ScriptableObject
     public int cannons;
     public int sailSpeed;
     public int oarSpeed;
-
-    [Header("基础价格（船厂按 priceModifier 百分比计价）")]
-    public int price;
 }
