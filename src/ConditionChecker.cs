@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// 海上事件出现条件的检查器。格式：空串总是成立；"Chapter:2" 当前章节为 2；"Goal:ExploreAtlanticIslands"
-/// 当前目标为该 id；多个条件用 "&amp;" 连接，须全部成立。
+/// 当前目标为该 id。
 /// </summary>
 public class ConditionChecker
 {
@@ -11,19 +11,12 @@ public class ConditionChecker
     public bool CheckCondition(string condition)
     {
         if (string.IsNullOrEmpty(condition)) return true;
-        foreach (string part in condition.Split('&'))
-            if (!Check(part.Trim())) return false;
-        return true;
-    }
-
-    private static bool Check(string c)
-    {
-        string[] kv = c.Split(':', 2);
+        string[] kv = condition.Split(':', 2);
         switch (kv[0])
         {
             case "Chapter": return GameManager.Instance.currentChapterIndex.ToString() == kv[1];
             case "Goal": return GoalManager.Instance.GetCurrentGoalId() == kv[1];
-            default: throw new ArgumentException("Unknown condition: " + c);
+            default: throw new ArgumentException("Unknown condition: " + condition);
         }
     }
 }
