@@ -201,7 +201,7 @@ public class GameManager : PersistentSingleton<GameManager>
 
     public bool HasAnyCargo() => cargo.Values.Any(e => e.quantity > 0);
 
-    // ===== 市场（Area E 完善） =====
+    // ===== 市场 =====
     /// <summary>
     /// 卖价 = 成本 × 等级系数（市场商业等级 1~5 星）× 港口系数 × 市场趋势% × 文化圈系数（文化圈商品在原产海域外 ×1.5）
     ///        × (1 + 本港推广%) × 未过期的市场情报倍率 × 数量
@@ -276,7 +276,7 @@ public class GameManager : PersistentSingleton<GameManager>
         return result;
     }
 
-    // ===== 物资任务（Area C 完善） =====
+    // ===== 物资任务 =====
     public void StartSupplyTask(string goalId, List<(string itemKey, int amount)> requirements)
     {
         var task = new SupplyTaskProgress { goalId = goalId };
