@@ -70,12 +70,8 @@ public class GameManager : PersistentSingleton<GameManager>
     public int startMoney = 5000;
     public int startSupply = 30;
 
-    // 各章目标链的首个目标与开局年份
-    private static readonly Dictionary<int, (string firstGoal, int year)> chapterStarts = new Dictionary<int, (string, int)>
-    {
-        { 1, ("FirstReturnToLisbon", 1433) },
-        { 2, ("PauloToscanelliLecture", 1474) },
-    };
+    // 各章开局年份（首个目标由各章开场剧情设定）
+    private static readonly Dictionary<int, int> chapterStartYears = new Dictionary<int, int> { { 1, 1433 }, { 2, 1474 } };
 
     private List<RuntimeShipyardEntry> startShipyards;   // 开机时的船厂，新游戏从它开始
     private List<SerializableKeyValue> startTechLevels;
@@ -90,20 +86,18 @@ public class GameManager : PersistentSingleton<GameManager>
     public void InitNewGame(int chapter)
     {
         ChapterMeta meta = ChapterDatabase.Meta[chapter];
-        var start = chapterStarts[chapter];
-        // 新游戏 = 读取一份空白存档（首个目标、资金、补给与日期）；音量沿用当前的
+        // 新游戏 = 读取一份空白存档（资金、补给与日期）；音量沿用当前的
         LoadFromSaveData(new SaveData
         {
             currentChapterIndex = chapter,
             heroId = meta.heroId,
             money = startMoney,
-            year = start.year,
+            year = chapterStartYears[chapter],
             month = 1,
             day = 1,
             sanValue = sanMax,
             supply = startSupply,
             lastShipRotation = Quaternion.identity,
-            currentGoalId = start.firstGoal,
             runtimeShipyardList = startShipyards,
             portTechLevels = startTechLevels,
             bgmVolume = AudioManager.Instance.bgmVolume,
