@@ -70,12 +70,8 @@ public class GameManager : PersistentSingleton<GameManager>
     public int startMoney = 5000;
     public int startSupply = 30;
 
-    // 各章目标链的首个目标与开局年份
-    private static readonly Dictionary<int, (string firstGoal, int year)> chapterStarts = new Dictionary<int, (string, int)>
-    {
-        { 1, ("FirstReturnToLisbon", 1433) },
-        { 2, ("PauloToscanelliLecture", 1474) },
-    };
+    // 各章开局年份（首个目标由各章开场剧情设定）
+    private static readonly Dictionary<int, int> chapterStartYears = new Dictionary<int, int> { { 1, 1433 }, { 2, 1474 } };
 
     private string[] startShipyardPorts;   // 开机时有船厂的港口，新游戏照开机时一样从 Resources 建起它们的船厂
 
@@ -88,20 +84,18 @@ public class GameManager : PersistentSingleton<GameManager>
     public void InitNewGame(int chapter)
     {
         ChapterMeta meta = ChapterDatabase.Meta[chapter];
-        var start = chapterStarts[chapter];
-        // 新游戏 = 读取一份空白存档（首个目标、资金、补给、日期与起初不可见的港口）；音量沿用当前的
+        // 新游戏 = 读取一份空白存档（资金、补给、日期与起初不可见的港口）；音量沿用当前的
         LoadFromSaveData(new SaveData
         {
             currentChapterIndex = chapter,
             heroId = meta.heroId,
             money = startMoney,
-            year = start.year,
+            year = chapterStartYears[chapter],
             month = 1,
             day = 1,
             sanValue = sanMax,
             supply = startSupply,
             lastShipRotation = Quaternion.identity,
-            currentGoalId = start.firstGoal,
             lockedPorts = Resources.LoadAll<PortData>("Data/Ports").Where(p => !p.isInitiallyVisible).Select(p => p.portKey).ToList(),
             bgmVolume = AudioManager.Instance.bgmVolume,
             sfxVolume = AudioManager.Instance.sfxVolume
@@ -199,7 +193,7 @@ public class GameManager : PersistentSingleton<GameManager>
 
     public bool HasAnyCargo() => cargo.Values.Any(e => e.quantity > 0);
 
-    // ===== 市场（Area E 完善） =====
+    // ===== 市场 =====
     /// <summary>
     /// 卖价 = 成本 × 等级系数（市场商业等级 1~5 星）× 港口系数 × 市场趋势% × 文化圈系数（文化圈商品在原产海域外 ×1.5）
     ///        × (1 + 本港推广%) × 未过期的市场情报倍率 × 数量
@@ -274,7 +268,7 @@ public class GameManager : PersistentSingleton<GameManager>
         return result;
     }
 
-    // ===== 物资任务（Area C 完善） =====
+    // ===== 物资任务 =====
     public void StartSupplyTask(string goalId, List<(string itemKey, int amount)> requirements)
     {
         var task = new SupplyTaskProgress { goalId = goalId };
