@@ -131,7 +131,9 @@ public class SeaTests : TestWorld
     {
         var ship = StartAtSea();
         GameManager.Instance.money = 1000;
+        var manager = GameObject.Find("PirateEvent").GetComponent<SeaEventManager>();
         SailInto(ship, "PirateEvent");
+        manager.events[0].Trigger(manager);
         Assert.Contains("LightSchooner × 2", Do("look"));
 
         Do("click payButton", "click confirmButton");
@@ -139,12 +141,28 @@ public class SeaTests : TestWorld
         Assert.InRange(GameManager.Instance.money, 200, 700);
         Assert.DoesNotContain("payButton", Do("look"));
 
-        var manager = GameObject.Find("PirateEvent").GetComponent<SeaEventManager>();
         manager.events[0].Trigger(manager);
         Do("click fightButton");
         PressReturn(4);
         Assert.Equal("BattleScene", Scene);
         Assert.Equal(new Dictionary<string, int> { ["LightSchooner"] = 2, ["CombatCaravel"] = 1 }, BattleManager.enemyFleetComposition);
+    }
+
+    [Fact]
+    public void EscapingThePiratesBattleLandsBackInTheGulfWithNoPiratePanel()
+    {
+        var ship = StartAtSea();
+        SailInto(ship, "PirateEvent");
+        var manager = GameObject.Find("PirateEvent").GetComponent<SeaEventManager>();
+        manager.events[0].Trigger(manager);
+        Do("click fightButton");
+        PressReturn(4);
+        Do("click allRetreatButton");
+        for (int i = 0; i < 60 && Scene != "SeaScene"; i++) EngineHost.Run(1f);
+
+        EngineHost.Run(1f);
+        Assert.True(Vector2.Distance(ShipController.Instance.transform.position, GameObject.Find("PirateEvent").transform.position) < 1f);
+        Assert.DoesNotContain("fightButton", Do("look"));
     }
 
     [Fact]

@@ -193,7 +193,9 @@ namespace GameHost
                 e.eventName = "MoorishPirates";
                 e.description = "一支摩尔海盗船队拦住了去路！";
                 e.eventType = SeaEventType.Exclusive;
-                e.triggerInterval = 60f;
+                // No encounter on entering: an even chance every 10 seconds in the gulf, so none on coming back from a battle.
+                e.triggerOnceImmediately = false;
+                e.triggerInterval = 10f;
                 e.probabilityMultiplier = 0.5f;
                 e.minRansom = 300;
                 e.maxRansom = 800;
