@@ -203,6 +203,7 @@ namespace GameHost
                 e.fleet.Add(new PirateEvent.FleetEntry { shipId = "CombatCaravel", count = 1 });
                 e.tradeItemLoots.Add(new TradeItemLoot { id = "Wine", maxQuantity = 40, probability = 0.8f });
                 e.tradeItemLoots.Add(new TradeItemLoot { id = "Carpet", maxQuantity = 10, probability = 0.5f });
+                e.itemLoots.Add(new ItemLoot { id = "BrassAstrolabe", maxQuantity = 1, probability = 0.5f });
             });
             Event<SystemDialogueEvent>(33f, -13.5f, 1.5f, "", e =>
             {
