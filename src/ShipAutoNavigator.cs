@@ -130,7 +130,7 @@ public class ShipAutoNavigator : MonoBehaviour
         Vector3 dir = target.position - transform.position;
 
         // 判断是否是 Port 点，进入靠岸逻辑
-        Port port = currentIndex == path.Count - 1 ? target.GetComponent<Port>() : null;
+        Port port = target.GetComponent<Port>();
         if (port != null)
         {
             // A port counts as reached inside its collider radius, and the port UI opens before

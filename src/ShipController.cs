@@ -20,7 +20,12 @@ public class ShipController : MonoBehaviour
 
     [HideInInspector] public bool allowDoubleClickUnlock = true;
     [HideInInspector] public bool autoSailing;
-    [HideInInspector] public SeaWaypoint currentWaypoint;
+
+    /// <summary>
+    /// 自动航行的起点：离船最近的海上航点（港口航点只作终点）。
+    /// </summary>
+    public SeaWaypoint currentWaypoint => WaypointManager.GetAll().Where(w => w.GetComponent<Port>() == null)
+        .OrderBy(w => Vector2.Distance(w.transform.position, transform.position)).FirstOrDefault();
 
     private bool canMove = true;
     private Vector3? moveTarget;
@@ -86,7 +91,6 @@ public class ShipController : MonoBehaviour
             Vector3 p = Camera.main.ScreenToWorldPoint(Input.mousePosition);
             p.z = 0f;
             moveTarget = p;
-            currentWaypoint = null;
         }
         if (moveTarget == null) return;
 
@@ -111,7 +115,6 @@ public class ShipController : MonoBehaviour
             if (area != null && area.OverlapPoint(transform.position) && !PortUI.Instance.IsPortOnCooldown(port)
                 && !GameManager.Instance.lockedPorts.Contains(port.PortKey))
             {
-                currentWaypoint = port.GetComponent<SeaWaypoint>();
                 PortUI.Instance.Show(port, this);
                 return;
             }

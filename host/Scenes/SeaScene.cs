@@ -26,7 +26,7 @@ namespace GameHost
             ("SicilyChannel", 37.5f, 11.5f), ("Ionian", 38.0f, 18.0f), ("Otranto", 40.5f, 19.0f),
             ("Adriatic", 43.5f, 14.5f), ("Biscay", 45.0f, -10.0f), ("Channel", 49.8f, -3.0f),
             ("DoverStrait", 51.0f, 1.5f), ("NorthSea", 55.0f, 3.0f), ("Faroes", 62.0f, -7.0f),
-            ("Madeira", 33.0f, -14.0f), ("Azores", 38.5f, -28.0f), ("Bojador", 26.0f, -16.0f),
+            ("Madeira", 33.0f, -14.0f), ("Canaries", 28.6f, -16.0f), ("Azores", 38.5f, -28.0f), ("Bojador", 26.0f, -16.0f),
             ("CapeBlanc", 20.5f, -17.5f), ("CapVert", 14.7f, -18.0f), ("CaboVerdeOut", 15.5f, -23.5f),
             ("SierraLeoneSea", 7.5f, -14.5f), ("GuineaGulf", 3.0f, -2.0f), ("CongoSea", -7.0f, 11.0f),
             ("SouthAtlantic", -22.0f, 11.0f), ("CapeTownOuter", -34.5f, 17.8f), ("Agulhas", -36.0f, 22.0f),
@@ -35,26 +35,26 @@ namespace GameHost
             ("Bahamas", 24.0f, -74.0f), ("WindwardPassage", 20.0f, -73.8f), ("CaribbeanSea", 14.0f, -74.0f),
         };
 
-        // Two-way links of the waypoint graph.
+        // Two-way links of the waypoint graph. A port links to one sea point only, so a route never passes through a port.
         private static readonly string[] Links =
         {
-            "Lisbon-CapeStVincent", "Lisbon-Biscay", "Palos-CapeStVincent", "Palos-Gibraltar", "CapeStVincent-Gibraltar",
-            "Seville-Gibraltar", "Gibraltar-Alboran", "Alboran-Valencia", "Alboran-Algiers", "Alboran-Balearic",
+            "Lisbon-CapeStVincent", "CapeStVincent-Biscay", "Palos-Gibraltar", "CapeStVincent-Gibraltar",
+            "Seville-Gibraltar", "Gibraltar-Alboran", "Alboran-Balearic",
             "Balearic-Valencia", "Balearic-Algiers", "Balearic-LigurianSea", "LigurianSea-Genoa", "LigurianSea-Tyrrhenian",
-            "Tyrrhenian-Naples", "Tyrrhenian-SicilyChannel", "SicilyChannel-Tunis", "SicilyChannel-Algiers",
+            "Tyrrhenian-Naples", "Tyrrhenian-SicilyChannel", "SicilyChannel-Tunis",
             "SicilyChannel-Ionian", "Ionian-Otranto", "Otranto-Adriatic", "Adriatic-Venice",
-            "Biscay-Channel", "Channel-London", "Channel-DoverStrait", "DoverStrait-London", "DoverStrait-Rotterdam",
-            "DoverStrait-NorthSea", "NorthSea-Rotterdam", "NorthSea-Faroes", "Faroes-Hofn",
-            "CapeStVincent-Madeira", "Madeira-LasPalmas", "Madeira-Azores", "Azores-Biscay", "Azores-MidAtlantic",
-            "Madeira-MidAtlantic", "LasPalmas-MidAtlantic", "LasPalmas-Bojador", "Bojador-CapeBlanc",
+            "Biscay-Channel", "Channel-DoverStrait", "DoverStrait-London", "DoverStrait-Rotterdam",
+            "DoverStrait-NorthSea", "NorthSea-Faroes", "Faroes-Hofn",
+            "CapeStVincent-Madeira", "Madeira-Canaries", "Canaries-LasPalmas", "Madeira-Azores", "Azores-Biscay", "Azores-MidAtlantic",
+            "Madeira-MidAtlantic", "Canaries-MidAtlantic", "Canaries-Bojador", "Bojador-CapeBlanc",
             "CapeBlanc-CapVert", "CapeBlanc-CaboVerdeOut", "CapVert-CaboVerdeOut", "CaboVerdeOut-MidAtlantic",
             "CapVert-SierraLeoneSea", "SierraLeoneSea-GuineaGulf", "GuineaGulf-CongoSea", "CongoSea-SouthAtlantic",
             "SouthAtlantic-CapeTownOuter", "CapeTownOuter-CapeTown", "CapeTownOuter-Agulhas", "Agulhas-IndianOcean",
             "IndianOcean-Ceylon", "Ceylon-Malacca", "Malacca-SouthChinaSea", "SouthChinaSea-ChinaPort",
             "MidAtlantic-Antilles", "MidAtlantic-Bahamas", "Antilles-SanJuan", "Antilles-CaribbeanSea",
             "Bahamas-Nassau", "Bahamas-Havana", "Bahamas-WindwardPassage", "WindwardPassage-MontegoBay",
-            "WindwardPassage-SantoDomingo", "WindwardPassage-CaribbeanSea", "CaribbeanSea-SantoDomingo",
-            "CaribbeanSea-MontegoBay", "CaribbeanSea-Cartagena", "CaribbeanSea-PanamaCity",
+            "WindwardPassage-SantoDomingo", "WindwardPassage-CaribbeanSea",
+            "CaribbeanSea-Cartagena", "CaribbeanSea-PanamaCity",
         };
 
         public static void Build()
