@@ -176,11 +176,13 @@ namespace GameHost
             Event<GoldCoastEvent>(5f, -1.5f, 1f, "Goal:ExploreNWCoastAfrica_GoldCoast");
             Event<CongoRiverEvent>(-6f, 12f, 1f, "Goal:ExploreSWCoastAfrica_CongoRiver");
             Event<LuandaEvent>(-8.8f, 13f, 0.8f, "Goal:ExploreSWCoastAfrica_Angola");
-            Event<CalmTheCrew>(27f, -40f, 3f, "Goal:CalmTheCrew");
-            Event<MirageOfAtlantic>(25.5f, -30f, 3f, "Goal:AtlanticHeart");
-            Event<SeaWithoutWind>(25f, -55f, 3f, "Goal:SailSouthwest");
-            Event<GhostShip>(40f, -45f, 3f, "Goal:GoIceland");
-            Event<MeetJohnIIFromCarib>(38.8f, -11f, 1.5f, "Goal:ReturnToOldWorld");
+            // Chapter 2: due west from the Canaries the crew, the mirage and the calm come one after another;
+            // the ghost ship off Iceland on the way from the North Sea to Hofn; John II's storm on the way home from the west.
+            Event<CalmTheCrew>(28f, -25f, 3f, "Goal:CalmTheCrew");
+            Event<MirageOfAtlantic>(28f, -38f, 3f, "Goal:AtlanticHeart");
+            Event<SeaWithoutWind>(28f, -52f, 3f, "Goal:SailSouthwest");
+            Event<GhostShip>(63f, -12f, 2.5f, "Goal:GoIceland");
+            Event<MeetJohnIIFromCarib>(37f, -14f, 3f, "Goal:ReturnToOldWorld");
             Event<EnteringNorthSeaEvent>(54f, 3f, 2f, "Goal:GoNorthEuropeClue");
             Event<ShowImageEvent>(36.5f, -10.4f, 1f, "", e =>
             {
