@@ -26,7 +26,7 @@ namespace GameHost
             ("SicilyChannel", 37.5f, 11.5f), ("Ionian", 38.0f, 18.0f), ("Otranto", 40.5f, 19.0f),
             ("Adriatic", 43.5f, 14.5f), ("Biscay", 45.0f, -10.0f), ("Channel", 49.8f, -3.0f),
             ("DoverStrait", 51.0f, 1.5f), ("NorthSea", 55.0f, 3.0f), ("Faroes", 62.0f, -7.0f),
-            ("Madeira", 33.0f, -14.0f), ("Azores", 38.5f, -28.0f), ("Bojador", 26.0f, -16.0f),
+            ("Madeira", 33.0f, -14.0f), ("Canaries", 28.6f, -16.0f), ("Azores", 38.5f, -28.0f), ("Bojador", 26.0f, -16.0f),
             ("CapeBlanc", 20.5f, -17.5f), ("CapVert", 14.7f, -18.0f), ("CaboVerdeOut", 15.5f, -23.5f),
             ("SierraLeoneSea", 7.5f, -14.5f), ("GuineaGulf", 3.0f, -2.0f), ("CongoSea", -7.0f, 11.0f),
             ("SouthAtlantic", -22.0f, 11.0f), ("CapeTownOuter", -34.5f, 17.8f), ("Agulhas", -36.0f, 22.0f),
@@ -35,26 +35,26 @@ namespace GameHost
             ("Bahamas", 24.0f, -74.0f), ("WindwardPassage", 20.0f, -73.8f), ("CaribbeanSea", 14.0f, -74.0f),
         };
 
-        // Two-way links of the waypoint graph.
+        // Two-way links of the waypoint graph. A port links to one sea point only, so a route never passes through a port.
         private static readonly string[] Links =
         {
-            "Lisbon-CapeStVincent", "Lisbon-Biscay", "Palos-CapeStVincent", "Palos-Gibraltar", "CapeStVincent-Gibraltar",
-            "Seville-Gibraltar", "Gibraltar-Alboran", "Alboran-Valencia", "Alboran-Algiers", "Alboran-Balearic",
+            "Lisbon-CapeStVincent", "CapeStVincent-Biscay", "Palos-Gibraltar", "CapeStVincent-Gibraltar",
+            "Seville-Gibraltar", "Gibraltar-Alboran", "Alboran-Balearic",
             "Balearic-Valencia", "Balearic-Algiers", "Balearic-LigurianSea", "LigurianSea-Genoa", "LigurianSea-Tyrrhenian",
-            "Tyrrhenian-Naples", "Tyrrhenian-SicilyChannel", "SicilyChannel-Tunis", "SicilyChannel-Algiers",
+            "Tyrrhenian-Naples", "Tyrrhenian-SicilyChannel", "SicilyChannel-Tunis",
             "SicilyChannel-Ionian", "Ionian-Otranto", "Otranto-Adriatic", "Adriatic-Venice",
-            "Biscay-Channel", "Channel-London", "Channel-DoverStrait", "DoverStrait-London", "DoverStrait-Rotterdam",
-            "DoverStrait-NorthSea", "NorthSea-Rotterdam", "NorthSea-Faroes", "Faroes-Hofn",
-            "CapeStVincent-Madeira", "Madeira-LasPalmas", "Madeira-Azores", "Azores-Biscay", "Azores-MidAtlantic",
-            "Madeira-MidAtlantic", "LasPalmas-MidAtlantic", "LasPalmas-Bojador", "Bojador-CapeBlanc",
+            "Biscay-Channel", "Channel-DoverStrait", "DoverStrait-London", "DoverStrait-Rotterdam",
+            "DoverStrait-NorthSea", "NorthSea-Faroes", "Faroes-Hofn",
+            "CapeStVincent-Madeira", "Madeira-Canaries", "Canaries-LasPalmas", "Madeira-Azores", "Azores-Biscay", "Azores-MidAtlantic",
+            "Madeira-MidAtlantic", "Canaries-MidAtlantic", "Canaries-Bojador", "Bojador-CapeBlanc",
             "CapeBlanc-CapVert", "CapeBlanc-CaboVerdeOut", "CapVert-CaboVerdeOut", "CaboVerdeOut-MidAtlantic",
             "CapVert-SierraLeoneSea", "SierraLeoneSea-GuineaGulf", "GuineaGulf-CongoSea", "CongoSea-SouthAtlantic",
             "SouthAtlantic-CapeTownOuter", "CapeTownOuter-CapeTown", "CapeTownOuter-Agulhas", "Agulhas-IndianOcean",
             "IndianOcean-Ceylon", "Ceylon-Malacca", "Malacca-SouthChinaSea", "SouthChinaSea-ChinaPort",
             "MidAtlantic-Antilles", "MidAtlantic-Bahamas", "Antilles-SanJuan", "Antilles-CaribbeanSea",
             "Bahamas-Nassau", "Bahamas-Havana", "Bahamas-WindwardPassage", "WindwardPassage-MontegoBay",
-            "WindwardPassage-SantoDomingo", "WindwardPassage-CaribbeanSea", "CaribbeanSea-SantoDomingo",
-            "CaribbeanSea-MontegoBay", "CaribbeanSea-Cartagena", "CaribbeanSea-PanamaCity",
+            "WindwardPassage-SantoDomingo", "WindwardPassage-CaribbeanSea",
+            "CaribbeanSea-Cartagena", "CaribbeanSea-PanamaCity",
         };
 
         public static void Build()
@@ -176,11 +176,13 @@ namespace GameHost
             Event<GoldCoastEvent>(5f, -1.5f, 1f, "Goal:ExploreNWCoastAfrica_GoldCoast");
             Event<CongoRiverEvent>(-6f, 12f, 1f, "Goal:ExploreSWCoastAfrica_CongoRiver");
             Event<LuandaEvent>(-8.8f, 13f, 0.8f, "Goal:ExploreSWCoastAfrica_Angola");
-            Event<CalmTheCrew>(27f, -40f, 3f, "Goal:CalmTheCrew");
-            Event<MirageOfAtlantic>(25.5f, -30f, 3f, "Goal:AtlanticHeart");
-            Event<SeaWithoutWind>(25f, -55f, 3f, "Goal:SailSouthwest");
-            Event<GhostShip>(40f, -45f, 3f, "Goal:GoIceland");
-            Event<MeetJohnIIFromCarib>(38.8f, -11f, 1.5f, "Goal:ReturnToOldWorld");
+            // Chapter 2: due west from the Canaries the crew, the mirage and the calm come one after another;
+            // the ghost ship off Iceland on the way from the North Sea to Hofn; John II's storm on the way home from the west.
+            Event<CalmTheCrew>(28f, -25f, 3f, "Goal:CalmTheCrew");
+            Event<MirageOfAtlantic>(28f, -38f, 3f, "Goal:AtlanticHeart");
+            Event<SeaWithoutWind>(28f, -52f, 3f, "Goal:SailSouthwest");
+            Event<GhostShip>(63f, -12f, 2.5f, "Goal:GoIceland");
+            Event<MeetJohnIIFromCarib>(37f, -14f, 3f, "Goal:ReturnToOldWorld");
             Event<EnteringNorthSeaEvent>(54f, 3f, 2f, "Goal:GoNorthEuropeClue");
             Event<ShowImageEvent>(36.5f, -10.4f, 1f, "", e =>
             {
@@ -193,7 +195,9 @@ namespace GameHost
                 e.eventName = "MoorishPirates";
                 e.description = "一支摩尔海盗船队拦住了去路！";
                 e.eventType = SeaEventType.Exclusive;
-                e.triggerInterval = 60f;
+                // No encounter on entering: an even chance every 10 seconds in the gulf, so none on coming back from a battle.
+                e.triggerOnceImmediately = false;
+                e.triggerInterval = 10f;
                 e.probabilityMultiplier = 0.5f;
                 e.minRansom = 300;
                 e.maxRansom = 800;
@@ -201,6 +205,7 @@ namespace GameHost
                 e.fleet.Add(new PirateEvent.FleetEntry { shipId = "CombatCaravel", count = 1 });
                 e.tradeItemLoots.Add(new TradeItemLoot { id = "Wine", maxQuantity = 40, probability = 0.8f });
                 e.tradeItemLoots.Add(new TradeItemLoot { id = "Carpet", maxQuantity = 10, probability = 0.5f });
+                e.itemLoots.Add(new ItemLoot { id = "BrassAstrolabe", maxQuantity = 1, probability = 0.5f });
             });
             Event<SystemDialogueEvent>(33f, -13.5f, 1.5f, "", e =>
             {
