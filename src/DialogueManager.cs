@@ -131,6 +131,7 @@ public class DialogueManager : MonoBehaviour
     public void StartDialogue(Sprite portrait, List<(string name, string sentence)> sentences, System.Action onComplete = null, bool showPortrait = true, bool showName = true, bool useShake = false, bool chainPhase2 = false)
     {
         dialogueQueue.Clear();
+        isChoiceActive = false; // 取代了未作答的选项时，点击与回车照常推进
         foreach (var line in sentences)
         {
             dialogueQueue.Enqueue(line);
@@ -343,6 +344,7 @@ public class DialogueManager : MonoBehaviour
     public void ShowSystemMessage(string message, System.Action onEnd = null)
     {
         dialogueQueue.Clear();
+        isChoiceActive = false; // 取代了未作答的选项时，点击与回车照常推进
         totalLines = 1;
         ApplyPortraitNameVisibility(false, false);
         currentSentence = message;
@@ -362,6 +364,7 @@ public class DialogueManager : MonoBehaviour
     public void ShowSystemMessages(List<string> messages, System.Action onEnd = null)
     {
         dialogueQueue.Clear();
+        isChoiceActive = false; // 取代了未作答的选项时，点击与回车照常推进
         foreach (string msg in messages)
         {
             // System lines get an empty speaker name. The name label is hidden anyway.

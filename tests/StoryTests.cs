@@ -65,6 +65,11 @@ public class StoryTests : TestWorld
         });
         Do("wait 1", "key Return");
         Assert.True(Dialogue.cancelButton.gameObject.activeInHierarchy);
+
+        // A message that takes the choice's place closes on Return, and the choice comes back after it.
+        Dialogue.ShowSystemMessage("Hint");
+        Do("wait 1", "key Return", "wait 1");
+        Assert.Equal("Ask", Dialogue.dialogueText.text);
         Do("click CancelButton");
         Assert.Equal("Declined", Goals.currentGoalId);
     }
