@@ -35,8 +35,8 @@ public class CapeOfGoodHopeEvent : SeaEvent
 
                     VideoManager.Instance.PlayVideo("sea_events/huge_wind1.mp4", () =>
                     {
-                        // If NavigateToPort finds no target, start or path, it returns without
-                        // calling back, so the rest of this chain never runs.
+                        // If NavigateToPort finds no target, start or path, it calls back at
+                        // once, so the rest of this chain still runs.
                         var autoNavigator = ShipAutoNavigator.Instance;
 
                         // 🔵 让船自动航行到 CapeTown

@@ -73,6 +73,7 @@ public class ShipAutoNavigator : MonoBehaviour
         if (target == null)
         {
             Debug.LogError($"[ShipAutoNavigator] 无法找到名为 {portName} 的 SeaWaypoint！（请确认它在 CityPorts 下）");
+            onArriveCallback?.Invoke(); // 到不了也要回调，调用方的后续流程（恢复移动、完成事件）照常进行
             return;
         }
 
@@ -81,6 +82,7 @@ public class ShipAutoNavigator : MonoBehaviour
         if (startWaypoint == null)
         {
             Debug.LogError("[ShipAutoNavigator] 找不到起点 Waypoint！");
+            onArriveCallback?.Invoke();
             return;
         }
 
@@ -89,6 +91,7 @@ public class ShipAutoNavigator : MonoBehaviour
         if (path == null || path.Count == 0)
         {
             Debug.LogError($"[ShipAutoNavigator] 无法找到到达 {portName} 的路径！");
+            onArriveCallback?.Invoke();
             return;
         }
 
