@@ -46,6 +46,10 @@ public class DialogueManager : MonoBehaviour
     /// </summary>
     private bool isChoiceActive = false; // 添加一个标志来跟踪选项菜单状态
 
+    // 按钮原本的文字：自定义文字的选项改过之后，普通选项恢复它
+    private string defaultConfirmText;
+    private string defaultCancelText;
+
     void Awake()
     {
         // 保持单例模式
@@ -61,6 +65,11 @@ public class DialogueManager : MonoBehaviour
             Destroy(gameObject);
             return;
         }
+
+        TMP_Text confirmLabel = confirmButton.GetComponentInChildren<TMP_Text>();
+        TMP_Text cancelLabel = cancelButton.GetComponentInChildren<TMP_Text>();
+        defaultConfirmText = confirmLabel != null ? confirmLabel.text : null;
+        defaultCancelText = cancelLabel != null ? cancelLabel.text : null;
 
         // 初始化 UI 状态
         if (dialoguePanel != null)
@@ -238,6 +247,11 @@ public class DialogueManager : MonoBehaviour
         confirmButton.gameObject.SetActive(true);
         cancelButton.gameObject.SetActive(true);
 
+        TMP_Text confirmLabel = confirmButton.GetComponentInChildren<TMP_Text>();
+        TMP_Text cancelLabel = cancelButton.GetComponentInChildren<TMP_Text>();
+        if (confirmLabel != null) confirmLabel.text = defaultConfirmText;
+        if (cancelLabel != null) cancelLabel.text = defaultCancelText;
+
         confirmButton.onClick.RemoveAllListeners();
         cancelButton.onClick.RemoveAllListeners();
 
@@ -318,6 +332,9 @@ public class DialogueManager : MonoBehaviour
 
         // 启动打字机
         typingCoroutine = StartCoroutine(TypeSentence(currentSentence));
+
+        // 隐藏取消键：选项作答后它仍挂着旧的取消回调
+        cancelButton.gameObject.SetActive(false);
 
         // 临时挂载确认逻辑
         confirmButton.onClick.RemoveAllListeners();

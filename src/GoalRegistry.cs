@@ -69,7 +69,7 @@ public static class GoalRegistry
         {
             id = "ReadFathersLetter",
             descriptionFunc = () => GetChapter1Text("Goal_ReadFathersLetter_Desc"),
-            prerequisiteGoalId = "FirstReturnToLisbon",
+            prerequisiteGoalId = "FollowNewManInstructions",
             checkScenes = new[] { "*" },
             onComplete = () =>
             {
@@ -82,7 +82,7 @@ public static class GoalRegistry
             descriptionFunc = () => GetChapter1Text("Goal_SaveMoney100000_Desc"),
             prerequisiteGoalId = "ReadFathersLetter",
             checkScenes = new[] { "SeaScene", "PortScene", "MarketScene" },
-            condition = () => GameManager.Instance.money >= 100000 && GameManager.Instance.money < 1000000,
+            condition = () => GameManager.Instance.money >= 100000,
             onComplete = () =>
             {
                 GoalManager.Instance.SetCurrentGoal("MeetLawrence1");

@@ -203,7 +203,6 @@ public class NobleVisitService : MonoBehaviour
             hasDone = true;
         }
 
-        StoryEventManager.Instance.TriggerEvent("VisitNoble_Lawrence");
         didSomething?.Invoke(hasDone);
         yield break;
     }
@@ -235,7 +234,6 @@ public class NobleVisitService : MonoBehaviour
         TryStory("ReportSierraLeone", "report_sierra_leone");
         TryStory("ReportCapeVerde", "report_cape_verde");
 
-        StoryEventManager.Instance.TriggerEvent("VisitNoble_PrinceHenry");
         didSomething?.Invoke(hasDone);
         yield break;
     }
@@ -260,7 +258,6 @@ public class NobleVisitService : MonoBehaviour
         TryStory("ReportGoldCoast", "report_gold_coast");
         TryStory("ReportCapeOfGoodHope", "report_cape_of_good_hope");
 
-        StoryEventManager.Instance.TriggerEvent("VisitNoble_AlfonsoV");
         didSomething?.Invoke(hasDone);
         yield break;
     }
@@ -277,7 +274,7 @@ public class NobleVisitService : MonoBehaviour
                 () => finished = true
             );
             yield return new UnityEngine.WaitUntil(() => finished);
-            didSomething?.Invoke(false);
+            didSomething?.Invoke(true);
             yield break;
         }
 
@@ -368,7 +365,7 @@ public class NobleVisitService : MonoBehaviour
                 () => finished = true
             );
             yield return new UnityEngine.WaitUntil(() => finished);
-            didSomething?.Invoke(false);
+            didSomething?.Invoke(true);
             yield break;
         }
 

@@ -109,10 +109,11 @@ public class PortEntryHandler
                 StartStory("report_to_spanish_kings");
                 break;
             case "DepartFromPalos":
-                // The ship is added on every Seville arrival while this goal is current and the
-                // book is held, not just once.
-                if (GameManager.Instance.HasItem("AncientArcticShipbuildingBook"))
+                // The ship is added once, on the first Seville arrival while this goal is current
+                // and the book is held.
+                if (GameManager.Instance.HasItem("AncientArcticShipbuildingBook") && !GameManager.Instance.playedStories.Contains("add_ship_by_iceland_book"))
                 {
+                    GameManager.Instance.MarkStoryPlayed("add_ship_by_iceland_book");
                     StartStory("add_ship_by_iceland_book");
                     PortShipyardManager.Instance.AddShipForPort(
                         "Seville",

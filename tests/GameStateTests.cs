@@ -65,15 +65,15 @@ public class GameStateTests : TestWorld
     }
 
     [Fact]
-    public void SaveMoney100000CompletesOnASceneCheckBelowAMillion()
+    public void SaveMoney100000CompletesOnASceneCheckFromAHundredThousandUp()
     {
         NewGame(1);
         GoalManager.Instance.SetCurrentGoal("SaveMoney100000");
-        GameManager.Instance.money = 1000000;
+        GameManager.Instance.money = 99999;
         LoadScene("PortScene");
         Assert.Equal("SaveMoney100000", GoalManager.Instance.GetCurrentGoalId());
 
-        GameManager.Instance.money = 100000;
+        GameManager.Instance.money = 1000000;
         LoadScene("MarketScene");
         Assert.Equal("MeetLawrence1", GoalManager.Instance.GetCurrentGoalId());
         Assert.Contains("SaveMoney100000", GoalManager.Instance.achievedGoals);

@@ -72,6 +72,11 @@ public class StoryTests : TestWorld
         Assert.Equal("Ask", Dialogue.dialogueText.text);
         Do("click CancelButton");
         Assert.Equal("Declined", Goals.currentGoalId);
+
+        // A plain yes/no choice after the story's own button texts shows the buttons' usual texts.
+        Dialogue.ShowSystemChoice("Sure?", null, null);
+        Assert.Equal("确定", Dialogue.confirmButton.GetComponentInChildren<TMPro.TMP_Text>().text);
+        Assert.Equal("取消", Dialogue.cancelButton.GetComponentInChildren<TMPro.TMP_Text>().text);
     }
 
     [Fact]
@@ -106,8 +111,11 @@ public class StoryTests : TestWorld
         Next(); Next();
         Goals.SetCurrentGoal("ReportAzores");
         EnterNobleDistrict("Lisbon");
+        int visitEvents = 0;
+        StoryEventManager.Instance.OnEvent += e => { if (e == "VisitNoble_PrinceHenry") visitEvents++; };
 
         Do("click NobleCard(Clone)#2");
+        Assert.Equal(1, visitEvents);
         Next(); Next();
         Assert.Contains("ReportAzores", Goals.achievedGoals);
         Assert.Equal("CrossCapeBojador1", Goals.currentGoalId);
@@ -184,6 +192,19 @@ public class StoryTests : TestWorld
         Assert.Equal(10, Game.GetCargoCount("Oats"));
         Assert.True(Game.HasItem("AncientArcticShipbuildingBook"));
         Assert.Single(Game.GetSaveData().supplyTasks);
+    }
+
+    [Fact]
+    public void TheIcelandBookGivesSevilleOneCarrackHoweverOftenThePlayerArrives()
+    {
+        StartChapter(2);
+        Goals.SetCurrentGoal("DepartFromPalos");
+        Game.AddItem("AncientArcticShipbuildingBook", 1);
+
+        PortEntryHandler.HandlePortEntry("Seville");
+        Next();
+        PortEntryHandler.HandlePortEntry("Seville");
+        Assert.Single(PortShipyardManager.Instance.GetShipsForPort("Seville"), s => s.ship.name == "Carrack");
     }
 
     [Fact]

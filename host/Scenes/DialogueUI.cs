@@ -15,8 +15,8 @@ namespace GameHost
             manager.portraitImage = Make.Image("Portrait", panel.transform);
             manager.nameText = Make.Text("NameText", panel.transform);
             manager.dialogueText = Make.Text("DialogueText", panel.transform);
-            manager.confirmButton = Make.Button("ConfirmButton", panel.transform);
-            manager.cancelButton = Make.Button("CancelButton", panel.transform);
+            manager.confirmButton = Make.LabelButton("ConfirmButton", panel.transform, "确定");
+            manager.cancelButton = Make.LabelButton("CancelButton", panel.transform, "取消");
             return root;
         }
     }
