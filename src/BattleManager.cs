@@ -286,8 +286,8 @@ public class BattleManager : MonoBehaviour
 
 
     /// <summary>
-    /// Victory is checked before defeat. StartCoroutine runs HandleVictory up to its first yield,
-    /// which sets battleEnded, so the defeat check below cannot also fire.
+    /// Victory is checked before defeat or escape. StartCoroutine runs HandleVictory up to its first
+    /// yield, which sets battleEnded, so the check below cannot also fire.
     /// </summary>
     public void NotifyShipDestroyed(BattleShipController ship)
     {
@@ -308,7 +308,7 @@ public class BattleManager : MonoBehaviour
             StartCoroutine(HandleVictory());
 
         if (playerShips.Count == 0 && !battleEnded)
-            StartCoroutine(HandleDefeat());
+            StartCoroutine(retreatedShips.Count > 0 ? HandleEscape() : HandleDefeat());
     }
 
 
@@ -548,6 +548,7 @@ public class BattleManager : MonoBehaviour
         foreach (var s in enemyShips) if (s != null) Destroy(s.gameObject);
         playerShips.Clear();
         enemyShips.Clear();
+        retreatedShips.Clear();   // 撤退的船也随全队重新生成
 
         // 重置战斗标记
         playerFleetInCombat = false;

@@ -80,6 +80,29 @@ public class BattleDuelTests : TestWorld
         Assert.Null(Object.FindObjectOfType<VictoryLootUI>());
     }
 
+    /// <summary>The whole fleet holds fire, then the second ship is clicked and ordered to retreat.</summary>
+    private static BattleManager RetreatSecondShip()
+    {
+        var manager = Object.FindObjectOfType<BattleManager>();
+        var wing = manager.playerShips[1].transform.position;
+        Do("click allStopButton", $"mouse {wing.x} {wing.y}", "click retreatButton");
+        RunUntil(() => manager.playerShips.Count == 1, 20f);
+        return manager;
+    }
+
+    [Fact]
+    public void ShipRetreatedThenLastShipSunkEndsInEscapeKeepingTheRetreated()
+    {
+        var gm = NewGameAtSea("Carrack", "LightSchooner");
+        var schooner = gm.ownedShips[1];
+        StartBattle("LightSchooner", 1, new LootResult());
+        RetreatSecondShip();
+
+        RunUntil(() => Scene == "SeaScene" || Object.FindObjectOfType<DuelDefeatUI>() != null);
+        Assert.Equal("SeaScene", Scene);
+        Assert.Same(schooner, gm.ownedShips.Single());
+    }
+
     [Fact]
     public void LosingEveryShipOpensTheDefeatScreenAndRestartStartsTheChapterAgain()
     {
