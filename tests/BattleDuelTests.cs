@@ -104,6 +104,19 @@ public class BattleDuelTests : TestWorld
     }
 
     [Fact]
+    public void ShipRetreatedThenFleetWinsKeepsTheRetreated()
+    {
+        var gm = NewGameAtSea("Carrack", "LightSchooner");
+        var ships = gm.ownedShips.ToList();
+        StartBattle("LightSchooner", 1, new LootResult());
+        var flagship = RetreatSecondShip().playerShips[0].transform.position;
+
+        Do($"mouse {flagship.x} {flagship.y}", "click attackButton");
+        RunUntil(() => Object.FindObjectOfType<VictoryLootUI>() != null);
+        Assert.Equal(ships, gm.ownedShips);
+    }
+
+    [Fact]
     public void LosingEveryShipOpensTheDefeatScreenAndRestartStartsTheChapterAgain()
     {
         var gm = NewGameAtSea("LightSchooner");
