@@ -275,13 +275,13 @@ public static class FormationManager
         for (int i = 0; i < count; i++)
         {
             // Ship i sits in column floor(sqrt(i)): column 0 holds i=0, column 1 holds i 1..3,
-            // column 2 holds i 4..8. Within a column, y = i % (layer+1) - layer/2, so positions
-            // can repeat inside the same column.
+            // column 2 holds i 4..8. Within a column, y = i - layer*layer - layer runs from -layer
+            // to layer, one ship per step.
             int layer = (int)Mathf.Sqrt(i);
             list.Add(
                 new Vector3(
                     layer,
-                    i % (layer + 1) - layer * 0.5f,
+                    i - layer * layer - layer,
                     0f
                 ) * 1.5f
             );

@@ -117,6 +117,18 @@ public class BattleDuelTests : TestWorld
     }
 
     [Fact]
+    public void ArrowHeadGivesEveryShipItsOwnPlace()
+    {
+        NewGameAtSea("LightSchooner", "LightSchooner", "LightSchooner", "LightSchooner", "LightSchooner");
+        StartBattle("LightSchooner", 1, new LootResult());
+        var manager = Object.FindObjectOfType<BattleManager>();
+        manager.playerFormation = BattleManager.FormationType.ArrowHead;
+
+        Do("click resetButton");
+        Assert.Equal(5, manager.playerShips.Select(s => s.formationTarget).Distinct().Count());
+    }
+
+    [Fact]
     public void LosingEveryShipOpensTheDefeatScreenAndRestartStartsTheChapterAgain()
     {
         var gm = NewGameAtSea("LightSchooner");
