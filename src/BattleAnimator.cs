@@ -16,6 +16,7 @@ public class BattleAnimator : MonoBehaviour
     private string currentClip;
     private Dictionary<string, string> clips = new Dictionary<string, string>();
     private VideoPlayer.EventHandler currentFinishedHandler;
+    private RenderTexture rt;            // Awake 中创建，OnDestroy 时释放
 
     void Awake()
     {
@@ -25,7 +26,7 @@ public class BattleAnimator : MonoBehaviour
         videoPlayer.isLooping = false;
 
         // 自动创建一个 RenderTexture
-        RenderTexture rt = new RenderTexture(1920, 1080, 0);
+        rt = new RenderTexture(1920, 1080, 0);
         videoPlayer.targetTexture = rt;
         targetImage.texture = rt;
     }
@@ -98,5 +99,10 @@ public class BattleAnimator : MonoBehaviour
         vp.loopPointReached -= OnStartFinished;
         // 切换为待机动画，循环播放
         Play("Idle", true);
+    }
+
+    void OnDestroy()
+    {
+        Destroy(rt);
     }
 }
