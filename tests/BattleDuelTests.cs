@@ -80,6 +80,54 @@ public class BattleDuelTests : TestWorld
         Assert.Null(Object.FindObjectOfType<VictoryLootUI>());
     }
 
+    /// <summary>The whole fleet holds fire, then the second ship is clicked and ordered to retreat.</summary>
+    private static BattleManager RetreatSecondShip()
+    {
+        var manager = Object.FindObjectOfType<BattleManager>();
+        var wing = manager.playerShips[1].transform.position;
+        Do("click allStopButton", $"mouse {wing.x} {wing.y}", "click retreatButton");
+        RunUntil(() => manager.playerShips.Count == 1, 20f);
+        return manager;
+    }
+
+    [Fact]
+    public void ShipRetreatedThenLastShipSunkEndsInEscapeKeepingTheRetreated()
+    {
+        var gm = NewGameAtSea("Carrack", "LightSchooner");
+        var schooner = gm.ownedShips[1];
+        StartBattle("LightSchooner", 1, new LootResult());
+        RetreatSecondShip();
+
+        RunUntil(() => Scene == "SeaScene" || Object.FindObjectOfType<DuelDefeatUI>() != null);
+        Assert.Equal("SeaScene", Scene);
+        Assert.Same(schooner, gm.ownedShips.Single());
+    }
+
+    [Fact]
+    public void ShipRetreatedThenFleetWinsKeepsTheRetreated()
+    {
+        var gm = NewGameAtSea("Carrack", "LightSchooner");
+        var ships = gm.ownedShips.ToList();
+        StartBattle("LightSchooner", 1, new LootResult());
+        var flagship = RetreatSecondShip().playerShips[0].transform.position;
+
+        Do($"mouse {flagship.x} {flagship.y}", "click attackButton");
+        RunUntil(() => Object.FindObjectOfType<VictoryLootUI>() != null);
+        Assert.Equal(ships, gm.ownedShips);
+    }
+
+    [Fact]
+    public void ArrowHeadGivesEveryShipItsOwnPlace()
+    {
+        NewGameAtSea("LightSchooner", "LightSchooner", "LightSchooner", "LightSchooner", "LightSchooner");
+        StartBattle("LightSchooner", 1, new LootResult());
+        var manager = Object.FindObjectOfType<BattleManager>();
+        manager.playerFormation = BattleManager.FormationType.ArrowHead;
+
+        Do("click resetButton");
+        Assert.Equal(5, manager.playerShips.Select(s => s.formationTarget).Distinct().Count());
+    }
+
     [Fact]
     public void LosingEveryShipOpensTheDefeatScreenAndRestartStartsTheChapterAgain()
     {
