@@ -1752,10 +1752,10 @@ public class MarketSceneManager : MonoBehaviour
 
         if (input != null)
         {
-            // Mathf.Clamp(1, 1, maxValue) yields 1 whenever maxValue is 1 or more; with maxValue 0
-            // it yields 0, so the input opens at 0 and the action button is still switched on
-            // below even though confirming will be refused.
-            int initQty = Mathf.Clamp(1, 1, maxValue);
+            // The input opens at the current quantity (1 for a new line), capped at maxValue; with
+            // maxValue 0 it opens at 0, and the action button is still switched on below even
+            // though confirming will be refused.
+            int initQty = Mathf.Clamp(Mathf.Max(1, currentValue), 1, maxValue);
             input.text = initQty.ToString();
 
             if (mode == TradeMode.Sell)

@@ -79,6 +79,16 @@ public class PortMarketTests : TestWorld
     }
 
     [Fact]
+    public void EditingACartLineOpensAtItsQuantityAndConfirmingKeepsIt()
+    {
+        NewGameDockedAt("Lisbon", 5000);
+        Do("click marketButton");
+        Buy("Wine", 20);
+        Do("click EditButton", "click BuyButton");
+        Assert.Equal("20", Text(Market.cartListParent.Cast<Transform>().Single(), "Quantity"));
+    }
+
+    [Fact]
     public void PurchaseBeyondMoneyOrHoldIsRefusedWithItsMessage()
     {
         NewGameDockedAt("Lisbon", 30);
