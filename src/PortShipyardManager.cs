@@ -10,12 +10,14 @@ public class RuntimeShipyardEntry
     public string portKey;
     public string shipName;
     public int priceModifier;
+    public int requiredTechLevel;
 
-    public RuntimeShipyardEntry(string portKey, string shipName, int priceModifier)
+    public RuntimeShipyardEntry(string portKey, string shipName, int priceModifier, int requiredTechLevel)
     {
         this.portKey = portKey;
         this.shipName = shipName;
         this.priceModifier = priceModifier;
+        this.requiredTechLevel = requiredTechLevel;
     }
 }
 
@@ -84,7 +86,7 @@ public class PortShipyardManager : MonoBehaviour
         {
             if (entry.ship == null) continue;
             // requiredTechLevel is taken from the entry, so ship entries built by AddShipForPort
-            // or LoadFromList keep the default of 1.
+            // keep the default of 1.
             if (entry.requiredTechLevel <= 0 || techLevel >= entry.requiredTechLevel)
             {
                 result.Add(entry);
@@ -116,7 +118,7 @@ public class PortShipyardManager : MonoBehaviour
             foreach (var entry in kvp.Value)
             {
                 if (entry.ship == null) continue;
-                list.Add(new RuntimeShipyardEntry(kvp.Key, entry.ship.name, entry.priceModifier));
+                list.Add(new RuntimeShipyardEntry(kvp.Key, entry.ship.name, entry.priceModifier, entry.requiredTechLevel));
             }
         }
 
@@ -146,7 +148,8 @@ public class PortShipyardManager : MonoBehaviour
             runtimeShipyards[entry.portKey].Add(new PortShipyardData.ShipForSale
             {
                 ship = shipData,
-                priceModifier = entry.priceModifier
+                priceModifier = entry.priceModifier,
+                requiredTechLevel = entry.requiredTechLevel
             });
         }
     }

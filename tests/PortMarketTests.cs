@@ -194,6 +194,17 @@ public class PortMarketTests : TestWorld
     }
 
     [Fact]
+    public void AShipyardSavedInPortStillHidesShipsAboveItsTechLevelAfterContinue()
+    {
+        NewGameDockedAt("Seville", 100);
+        Do("click saveButton");
+        EngineHost.Reset();
+        StartHost();
+        Do("click continueButton");
+        Assert.DoesNotContain(PortShipyardManager.Instance.GetShipsForPort("Seville"), s => s.ship.name == "Carrack");
+    }
+
+    [Fact]
     public void BackInPortRefusesWithTooFewSailorsAndWithEnoughOpensTheSupplyPanel()
     {
         NewGameDockedAt("Lisbon", 100);
