@@ -79,9 +79,11 @@ public class RecruitPopup : MonoBehaviour
     {
         if (int.TryParse(inputField.text, out int value))
         {
-            value = Mathf.Clamp(value, minRecruit, maxRecruit);
+            // Only the maximum is enforced while typing, so the first digits of an amount above the
+            // minimum are kept; below the minimum the confirm button stays off.
+            value = Mathf.Min(value, maxRecruit);
             // Setting the text fires onValueChanged again. The second pass finds the value already
-            // in range.
+            // capped.
             inputField.text = value.ToString(); // 强制修正显示内容
             confirmButton.interactable = value >= minRecruit && value <= maxRecruit && maxRecruit > 0;
         }

@@ -184,6 +184,21 @@ public class SeaTests : TestWorld
     }
 
     [Fact]
+    public void ARecruitAmountAboveAMinimumOfThirtyCanBeTypedDigitByDigit()
+    {
+        var ship = StartAtSea();
+        var gm = GameManager.Instance;
+        gm.ownedShips.Add(new ShipInstance(Resources.Load<ShipData>("Data/Ships/Carrack")));
+        gm.currentSailors = 10; // 90 short of the fleet's 100, so at least 30 are hired
+        gm.money = 10000;
+        SailInto(ship, "Lisbon");
+
+        Do("click recruitButton", "type recruitInput 4");
+        Do("type recruitInput " + Object.FindObjectOfType<RecruitPopup>().inputField.text + "5", "click recruitConfirmButton");
+        Assert.Equal(55, gm.currentSailors);
+    }
+
+    [Fact]
     public void DockingLoadsThePortSceneWithThatPortCurrent()
     {
         var ship = StartAtSea();
