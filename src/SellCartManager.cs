@@ -249,7 +249,7 @@ private void SortSellCartByProfit()
                 profitText.text = (itemProfit >= 0 ? "+" : "") + itemProfit.ToString();
 
                 if (itemProfit < 0)
-                    profitText.color = new Color(0.2f, 0.9f, 0.2f); // 绿色
+                    profitText.color = ColorHelper.ProfitNegativeRed; // 红色
                 else if (itemProfit > 0)
                     profitText.color = ColorHelper.Gold;            // 金色
                 else
