@@ -716,7 +716,8 @@ public class MarketSceneManager : MonoBehaviour
             }
 
             // The promotion button is only greyed out, not hidden, once used at this port.
-            promotionButton.interactable = !GameManager.Instance.HasUsedTrendPromotionThisPort();
+            if (promotionButton != null)
+                promotionButton.interactable = !GameManager.Instance.HasUsedTrendPromotionThisPort();
 
         }
 
