@@ -1017,6 +1017,9 @@ public class MarketSceneManager : MonoBehaviour
                  var existing = shoppingCart.Find(ci => ci.item == mi.item);
                  if (existing != null)
                  {
+                     // Added units cost baseCost, so a haggled line takes the average unit price
+                     // (rounded down).
+                     existing.unitPrice = (existing.unitPrice * existing.quantity + mi.item.baseCost * rawAmount) / (existing.quantity + rawAmount);
                      existing.quantity += rawAmount;
                  }
                  else
@@ -1400,8 +1403,8 @@ public class MarketSceneManager : MonoBehaviour
 
             int supplyMax = availableSupply;
             int capacityMax = remainingCapacity;
-            // Units are counted at baseCost even when an existing line for the item has a lower
-            // haggled price.
+            // Units are counted and charged at baseCost even when an existing line for the item has
+            // a lower haggled price; that line then takes the average unit price (rounded down).
             int moneyMax = playerMoney / mi.item.baseCost;
 
             int toAdd = Mathf.Min(supplyMax, capacityMax, moneyMax);
@@ -1411,6 +1414,7 @@ public class MarketSceneManager : MonoBehaviour
             var cartEntry = shoppingCart.Find(ci => ci.item == mi.item);
             if (cartEntry != null)
             {
+                cartEntry.unitPrice = (cartEntry.unitPrice * cartEntry.quantity + mi.item.baseCost * toAdd) / (cartEntry.quantity + toAdd);
                 cartEntry.quantity += toAdd;
             }
             else
