@@ -716,7 +716,8 @@ public class MarketSceneManager : MonoBehaviour
             }
 
             // The promotion button is only greyed out, not hidden, once used at this port.
-            promotionButton.interactable = !GameManager.Instance.HasUsedTrendPromotionThisPort();
+            if (promotionButton != null)
+                promotionButton.interactable = !GameManager.Instance.HasUsedTrendPromotionThisPort();
 
         }
 
@@ -1016,6 +1017,9 @@ public class MarketSceneManager : MonoBehaviour
                  var existing = shoppingCart.Find(ci => ci.item == mi.item);
                  if (existing != null)
                  {
+                     // Added units cost baseCost, so a haggled line takes the average unit price
+                     // (rounded down).
+                     existing.unitPrice = (existing.unitPrice * existing.quantity + mi.item.baseCost * rawAmount) / (existing.quantity + rawAmount);
                      existing.quantity += rawAmount;
                  }
                  else
@@ -1399,8 +1403,8 @@ public class MarketSceneManager : MonoBehaviour
 
             int supplyMax = availableSupply;
             int capacityMax = remainingCapacity;
-            // Units are counted at baseCost even when an existing line for the item has a lower
-            // haggled price.
+            // Units are counted and charged at baseCost even when an existing line for the item has
+            // a lower haggled price; that line then takes the average unit price (rounded down).
             int moneyMax = playerMoney / mi.item.baseCost;
 
             int toAdd = Mathf.Min(supplyMax, capacityMax, moneyMax);
@@ -1410,6 +1414,7 @@ public class MarketSceneManager : MonoBehaviour
             var cartEntry = shoppingCart.Find(ci => ci.item == mi.item);
             if (cartEntry != null)
             {
+                cartEntry.unitPrice = (cartEntry.unitPrice * cartEntry.quantity + mi.item.baseCost * toAdd) / (cartEntry.quantity + toAdd);
                 cartEntry.quantity += toAdd;
             }
             else
@@ -1752,10 +1757,10 @@ public class MarketSceneManager : MonoBehaviour
 
         if (input != null)
         {
-            // Mathf.Clamp(1, 1, maxValue) yields 1 whenever maxValue is 1 or more; with maxValue 0
-            // it yields 0, so the input opens at 0 and the action button is still switched on
-            // below even though confirming will be refused.
-            int initQty = Mathf.Clamp(1, 1, maxValue);
+            // The input opens at the current quantity (1 for a new line), capped at maxValue; with
+            // maxValue 0 it opens at 0, and the action button is still switched on below even
+            // though confirming will be refused.
+            int initQty = Mathf.Clamp(Mathf.Max(1, currentValue), 1, maxValue);
             input.text = initQty.ToString();
 
             if (mode == TradeMode.Sell)

@@ -79,6 +79,16 @@ public class PortMarketTests : TestWorld
     }
 
     [Fact]
+    public void EditingACartLineOpensAtItsQuantityAndConfirmingKeepsIt()
+    {
+        NewGameDockedAt("Lisbon", 5000);
+        Do("click marketButton");
+        Buy("Wine", 20);
+        Do("click EditButton", "click BuyButton");
+        Assert.Equal("20", Text(Market.cartListParent.Cast<Transform>().Single(), "Quantity"));
+    }
+
+    [Fact]
     public void PurchaseBeyondMoneyOrHoldIsRefusedWithItsMessage()
     {
         NewGameDockedAt("Lisbon", 30);
@@ -181,6 +191,17 @@ public class PortMarketTests : TestWorld
         Do("click marketButton");
         Assert.DoesNotContain("PromotionButton (not interactable)", Do("look"));
         Assert.Contains("PromotionButton", Do("look"));
+    }
+
+    [Fact]
+    public void AShipyardSavedInPortStillHidesShipsAboveItsTechLevelAfterContinue()
+    {
+        NewGameDockedAt("Seville", 100);
+        Do("click saveButton");
+        EngineHost.Reset();
+        StartHost();
+        Do("click continueButton");
+        Assert.DoesNotContain(PortShipyardManager.Instance.GetShipsForPort("Seville"), s => s.ship.name == "Carrack");
     }
 
     [Fact]
