@@ -77,7 +77,7 @@ public class AudioManager : MonoBehaviour
         SceneManager.sceneLoaded -= OnSceneLoaded;
     }
 
-    public void PlayBGM(AudioClip clip, float fadeDuration = 1f, bool loop = true)
+    public void PlayBGM(AudioClip clip, float fadeDuration = 1f, bool loop = true, float volume = 1f)
     {
         if (clip == null) return;
         // Asking for the clip that is already playing is ignored, so it does not restart.
@@ -86,7 +86,7 @@ public class AudioManager : MonoBehaviour
         // Only one fade runs at a time; a new request cancels the old one at whatever volume it
         // had reached.
         if (fadeCoroutine != null) StopCoroutine(fadeCoroutine);
-        fadeCoroutine = StartCoroutine(FadeBGMRoutine(clip, fadeDuration, loop));
+        fadeCoroutine = StartCoroutine(FadeBGMRoutine(clip, fadeDuration, loop, volume));
     }
 
     public void StopBGM(float fadeDuration = 1f)
@@ -104,7 +104,7 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    private IEnumerator FadeBGMRoutine(AudioClip newClip, float duration, bool loop)
+    private IEnumerator FadeBGMRoutine(AudioClip newClip, float duration, bool loop, float volume)
     {
         // Fades out from the current volume, which OnSceneLoaded may have just set to a per-scene
         // level.
@@ -126,14 +126,14 @@ public class AudioManager : MonoBehaviour
         t = 0f;
         while (t < duration)
         {
-            // Fades up to the global bgmVolume; a per-scene volume set beforehand does not survive
-            // the fade.
-            bgmSource.volume = Mathf.Lerp(0f, bgmVolume, t / duration);
+            // Fades up to the global bgmVolume scaled by the clip's own volume (a scene's level when
+            // OnSceneLoaded asks for it).
+            bgmSource.volume = Mathf.Lerp(0f, bgmVolume * volume, t / duration);
             yield return null;
             t += Time.deltaTime;
         }
 
-        bgmSource.volume = bgmVolume;
+        bgmSource.volume = bgmVolume * volume;
         fadeCoroutine = null;
     }
 
@@ -234,11 +234,11 @@ public class AudioManager : MonoBehaviour
         {
             if (entry.sceneName == scene.name && entry.bgmClip != null)
             {
-                // Scales by the per-scene volume, but PlayBGM does nothing when that clip is
-                // already playing.
+                // Scales by the per-scene volume, here for a clip already playing (PlayBGM then does
+                // nothing) and through the fade-in for a new one.
                 float finalVol = Instance.bgmVolume * entry.volume;
                 bgmSource.volume = finalVol;
-                PlayBGM(entry.bgmClip, 1f, entry.loop);
+                PlayBGM(entry.bgmClip, 1f, entry.loop, entry.volume);
                 break;
             }
         }

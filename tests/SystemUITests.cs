@@ -141,6 +141,21 @@ public class SystemUITests : TestWorld
     }
 
     [Fact]
+    public void ASceneBgmFadesInToItsOwnVolume()
+    {
+        StartGame();
+        var audio = AudioManager.Instance;
+        int port = audio.sceneBGMs.FindIndex(e => e.sceneName == "PortScene");
+        var entry = audio.sceneBGMs[port];
+        entry.volume = 0.5f;
+        audio.sceneBGMs[port] = entry;
+
+        SceneManager.LoadScene("PortScene");
+        EngineHost.Run(2.5f);
+        Assert.Equal(0.5f, audio.bgmSource.volume, 3);
+    }
+
+    [Fact]
     public void DropdownSampleReportsNoSelectionUntilOneIsMade()
     {
         StartHost();
