@@ -38,8 +38,8 @@ public class FloatingText : MonoBehaviour
     bool persistent = false)
     {
         // A second Show with a live key is ignored, not replaced; call StopRepeat first to change
-        // the text.
-        if (activeTexts.ContainsKey(key)) return;
+        // the text. A label its scene or canvas destroyed no longer counts as live.
+        if (activeTexts.ContainsKey(key) && activeTexts[key] != null) return;
 
         GameObject canvas = GameObject.Find("Canvas");
         if (canvas == null) return;
