@@ -35,11 +35,12 @@ public class GlobalHintManager : MonoBehaviour
             Instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // Reparents under the persistent SystemUI's Canvas (a scene Canvas would take the hint
-            // down with its scene), else under whichever Canvas is found first.
-            Canvas mainCanvas = SystemUIManager.Instance != null ? SystemUIManager.Instance.GetComponent<Canvas>() : FindObjectOfType<Canvas>();
+            // Reparents under the persistent SystemUI's Canvas, else under a Canvas of its own kept
+            // across scenes with it (a scene Canvas would take the hint down with its scene).
+            Canvas mainCanvas = SystemUIManager.Instance != null ? SystemUIManager.Instance.GetComponent<Canvas>() : new GameObject("GlobalHintCanvas").AddComponent<Canvas>();
             if (mainCanvas != null)
                 transform.SetParent(mainCanvas.transform, false);
+            DontDestroyOnLoad(transform.root.gameObject);
 
             rootRT = GetComponent<RectTransform>();
             if (rootRT == null)
