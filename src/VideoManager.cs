@@ -65,13 +65,15 @@ public class VideoManager : MonoBehaviour
         if (videoPlayer != null)
         {
             videoPlayer.loopPointReached -= OnVideoFinished;
+            Destroy(videoPlayer.targetTexture);
             Destroy(videoPlayer);
         }
 
         // 创建新播放器（避免PrepareCompleted复用问题）
         videoPlayer = canvas.gameObject.AddComponent<VideoPlayer>();
         videoPlayer.renderMode = VideoRenderMode.RenderTexture;
-        // Sized to the screen at call time; each call allocates a new RenderTexture.
+        // Sized to the screen at call time; each call allocates a new RenderTexture and the old
+        // player's is destroyed above.
         videoPlayer.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
         rawImage.texture = videoPlayer.targetTexture;
         videoPlayer.url = fullPath;
