@@ -21,6 +21,7 @@ public class AudioManager : MonoBehaviour
     [Range(0f, 1f)]
     public float sfxVolume = 1f;
     private List<AudioSource> sfxSources = new List<AudioSource>();
+    private Dictionary<AudioSource, float> sfxMultipliers = new Dictionary<AudioSource, float>();
 
     private Coroutine fadeCoroutine;
 
@@ -159,6 +160,7 @@ public class AudioManager : MonoBehaviour
         AudioSource source = GetAvailableSFXSource();
         source.clip = clip;
         source.volume = Mathf.Clamp01(sfxVolume * volumeMultiplier);
+        sfxMultipliers[source] = volumeMultiplier;
         source.loop = false;
         source.Play();
     }
@@ -195,11 +197,11 @@ public class AudioManager : MonoBehaviour
         sfxVolume = Mathf.Clamp01(volume);
         foreach (var s in sfxSources)
         {
-            // Only sources that are playing are updated; idle ones get the volume again when
-            // PlaySFX reuses them.
+            // Only sources that are playing are updated, keeping the multiplier they were played
+            // with; idle ones get the volume again when PlaySFX reuses them.
             if (s != null && s.isPlaying)
             {
-                s.volume = sfxVolume;
+                s.volume = Mathf.Clamp01(sfxVolume * sfxMultipliers[s]);
             }
         }
     }
