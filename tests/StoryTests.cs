@@ -98,10 +98,19 @@ public class StoryTests : TestWorld
         StoryEventManager.Instance.TriggerEvent("BuyItem:Wine");
         Next(); Do("wait 4");
         Assert.Equal("进入市场，买入葡萄酒。", Dialogue.dialogueText.text);
-        Next(); Next(); Next();
+        Next(); Next();
         Assert.True(Game.HasItem("LetterFromFather"));
         Assert.False(Game.marketItemRestrictionActive);
         Assert.Equal("ReadFathersLetter", Goals.currentGoalId);
+
+        // The letter read while 「在物品页打开父亲的信。」 is still up: the line comes back after it, and the chain goes on.
+        Do("wait 4");
+        Assert.Equal("在物品页打开父亲的信。", Dialogue.dialogueText.text);
+        Do("click itemsButton", "click LetterFromFather", "wait 4");
+        for (int i = 0; i < 10 && Dialogue.dialogueText.text != "在物品页打开父亲的信。"; i++) Do("key Return", "wait 4");
+        Next();
+        Assert.False(Dialogue.dialoguePanel.activeSelf);
+        Assert.Equal("SaveMoney100000", Goals.currentGoalId);
     }
 
     [Fact]
