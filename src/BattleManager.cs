@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection; // ← For reflection fallback (if needed)
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -50,7 +50,7 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     public static LootResult pendingLoot;
 
-    // ★ 新增：战斗开始前由外部（如 DuelManager）设定敌方编制编号 → 数量
+    // 战斗开始前由外部（如 DuelManager）设定敌方编制编号 → 数量
     //   Key  = ShipData.shipId   (例如 "NavyMerchantrShip")
     //   Value = 该型号舰只数量
     //   若为 null 或未设置，则继续走原有的随机编制逻辑。
@@ -58,7 +58,7 @@ public class BattleManager : MonoBehaviour
 
     public FormationType enemyFormation = FormationType.Grid;
 
-    // 新增：战斗状态标记（对外只读应观察这些字段）
+    // 战斗状态标记（对外只读应观察这些字段）
     [HideInInspector] public bool playerFleetInCombat = false;
     [HideInInspector] public bool enemyFleetInCombat = false;
 
@@ -67,19 +67,19 @@ public class BattleManager : MonoBehaviour
     private Vector3 dragStartScreenPos;
     private bool isDragging = false;
     private bool battleEnded = false;
-    private List<BattleShipController> retreatedShips = new();  // ✅ 新增
+    private List<BattleShipController> retreatedShips = new();
 
-    // ——————— 暂停模式关键修改：冻结对象移动到 Start 中先执行 ———————
+    // ——————— 暂停模式：在 Start 中先冻结 ———————
     private void Start()
     {
         // Freezes the world flow before any ship is spawned. Only HandleEscape resumes it here;
         // the other endings leave that to the scenes they open.
-        WorldFlowManager.Instance.FreezeAll();   // ★ 道中冻结本身
+        WorldFlowManager.Instance.FreezeAll();   // 道中冻结本身
         if (autoStart)
         {
             SpawnPlayerFleet();
 
-            // ★ 优先使用 DuelManager 传入的数量编制，否则回退到随机编制
+            // 优先使用 DuelManager 传入的数量编制，否则回退到随机编制
             if (enemyFleetComposition != null && enemyFleetComposition.Count > 0)
             {
                 // A non-empty composition replaces the random fleet. The same static dictionary is
@@ -153,7 +153,7 @@ public class BattleManager : MonoBehaviour
             }
             else
             {
-                StartCoroutine(HandleDefeat());  // 原逻辑：全灭
+                StartCoroutine(HandleDefeat());  // 全灭
             }
         }
 
@@ -471,7 +471,7 @@ public class BattleManager : MonoBehaviour
         controller.moveSpeed = (data.data.sailSpeed + data.data.oarSpeed) * 0.03f;
         controller.attackRange = data.data.cannons > 0 ? 12f : 0f;
 
-        // ⚠️ 必须在任何行为逻辑访问前设置阵营
+        // 必须在任何行为逻辑访问前设置阵营
         controller.isPlayerShip = isPlayer;
 
         // The ship joins its list before the HP bar is attached and before any TickBehavior runs.
@@ -556,7 +556,7 @@ public class BattleManager : MonoBehaviour
 
         SpawnPlayerFleet();
 
-        // ★ 重置时也复用玩家指定的编制
+        // 重置时也复用玩家指定的编制
         if (enemyFleetComposition != null && enemyFleetComposition.Count > 0)
         {
             SpawnEnemyFleetFromComposition(enemyFleetComposition);
@@ -622,7 +622,7 @@ public class BattleManager : MonoBehaviour
         // ending.
         battleEnded = true;
 
-        // 🎵 胜利音乐（放在弹窗之前）
+        // 胜利音乐（放在弹窗之前）
         AudioClip winClip = Resources.Load<AudioClip>("Sounds/orchestral-win-331233");
         if (winClip != null)
             AudioManager.Instance.PlaySFX(winClip, 1f);
@@ -716,7 +716,7 @@ public class BattleManager : MonoBehaviour
         // Set before the first yield so the ending runs only once.
         battleEnded = true;
 
-        // 🎵 战败音乐
+        // 战败音乐
         AudioClip loseClip = Resources.Load<AudioClip>("Sounds/failure-4-with-gong-69906");
         if (loseClip != null)
             AudioManager.Instance.PlaySFX(loseClip, 1f);

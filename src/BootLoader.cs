@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Localization.Settings;
-using UnityEngine.Localization.Tables; // 必须加上
+using UnityEngine.Localization.Tables;
 
 public class BootLoader : MonoBehaviour
 {
@@ -33,7 +33,7 @@ public class BootLoader : MonoBehaviour
 
     private void Awake()
     {
-        // 🚩 告诉 DialogHelper 你的确认框 Prefab 在哪里
+        // 告诉 DialogHelper 确认框 Prefab 在哪里
         DialogHelper.confirmDialogPrefab = confirmDialogPrefab;
     }
 
@@ -163,7 +163,7 @@ public class BootLoader : MonoBehaviour
 
         SpawnGlobalUI();
 
-        // ✅ 加载数据（含 Global+World 统一）
+        // 加载数据（含 Global+World 统一）
         GameManager.Instance.LoadFromSaveData(data);
 
         string targetScene = data.currentScene;

@@ -39,7 +39,7 @@ public class CapeOfGoodHopeEvent : SeaEvent
                         // once, so the rest of this chain still runs.
                         var autoNavigator = ShipAutoNavigator.Instance;
 
-                        // 🔵 让船自动航行到 CapeTown
+                        // 让船自动航行到 CapeTown
                         autoNavigator.NavigateToPort("CapeTownOuter", () =>
                         {
                             DialogueManager.Instance.ShowSystemMessages(

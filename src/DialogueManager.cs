@@ -44,7 +44,7 @@ public class DialogueManager : MonoBehaviour
     /// While true, neither mouse clicks nor the Return key advance text, so the prompt stays until
     /// one of the choice buttons answers it.
     /// </summary>
-    private bool isChoiceActive = false; // 添加一个标志来跟踪选项菜单状态
+    private bool isChoiceActive = false; // 跟踪选项菜单状态
 
     // 按钮原本的文字：自定义文字的选项改过之后，普通选项恢复它
     private string defaultConfirmText;
@@ -120,7 +120,7 @@ public class DialogueManager : MonoBehaviour
         ShowNextSentence();
     }
 
-    // 抽取公共方法：显示并激活面板层级
+    // 显示并激活面板层级
     private void ShowDialoguePanel()
     {
         dialoguePanel.SetActive(true);
@@ -272,7 +272,7 @@ public class DialogueManager : MonoBehaviour
         });
     }
 
-    // 自定义按钮文固描述和点击逻辑
+    // 自定义按钮文字描述和点击逻辑
     public void ShowSystemChoiceWithCustomButtonText(string message, string confirmText, string cancelText, System.Action onYes, System.Action onNo)
     {
         isChoiceActive = true; //标记当前正在展示选项

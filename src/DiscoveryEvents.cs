@@ -67,7 +67,7 @@ public class AzoresEvent : SeaEvent
 
         dm.ShowSystemMessages(new System.Collections.Generic.List<string> { message1, message2 }, () =>
         {
-            // 🔹 剧情结束后完成任务
+            // 剧情结束后完成任务
             GoalManager.Instance.CompleteGoal("ExploreAtlanticIslands");
 
             // Marked inside the callback, so if the messages are cut off the discovery can trigger

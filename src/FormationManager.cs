@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// </summary>
 public static class FormationManager
 {
-    // 入口：生成阵型位置（已添加 rotationAngle）
+    // 入口：生成阵型位置
     public static Vector3[] GenerateFormation(
         BattleManager.FormationType type,
         int count,

@@ -97,7 +97,7 @@ public class ItemLootPopup : MonoBehaviour
             t += Time.deltaTime;
             // Clamped because the last frame can overshoot the duration.
             float p = Mathf.Clamp01(t / appearDuration);
-            //使用SmothStep而不是线性 p进行插值
+            //使用SmoothStep而不是线性 p进行插值
             transform.localScale = Vector3.Lerp(startScale, appearScale, Mathf.SmoothStep(0f, 1f, p));
             canvasGroup.alpha = p;
             yield return null;

@@ -31,7 +31,7 @@ public class MarketSceneManager : MonoBehaviour
 
     // 1. 背景
     [Header("UI")]
-    public Image backgroundImage;      // 在 SceneUI 下新加的背景 Image
+    public Image backgroundImage;      // SceneUI 下的背景 Image
     public Sprite defaultMarketBg;     // 默认背景图兜底
 
     [Header("本地化文本")]
@@ -239,7 +239,7 @@ public class MarketSceneManager : MonoBehaviour
 
     private void SetMarketMode(MarketMode mode)
     {
-        // ✅ 从买入切到卖出时清空购物车
+        // 从买入切到卖出时清空购物车
         if (currentMode == MarketMode.Buy && mode == MarketMode.Sell)
         {
             shoppingCart.Clear();
@@ -247,7 +247,6 @@ public class MarketSceneManager : MonoBehaviour
         }
 
         // 只有在之前是 Sell 模式，且要切到 Buy 时清空卖出车
-        // 🚩 如果是从 Sell 模式切换回 Buy 模式，清空卖出车
         if (currentMode == MarketMode.Sell && mode == MarketMode.Buy && sellCartManager != null)
         {
             sellCartManager.ClearCart();
@@ -266,7 +265,7 @@ public class MarketSceneManager : MonoBehaviour
         if (addAllToCartButton != null) addAllToCartButton.gameObject.SetActive(isBuy);
 
         // ----------------------按钮 切换交互------------------------------------
-        // ✅ 确保 SellCartManager 与当前模式同步
+        // 确保 SellCartManager 与当前模式同步
         if (sellCartManager != null)
         {
             bool isSellMode = currentMode == MarketMode.Sell;
@@ -322,7 +321,7 @@ public class MarketSceneManager : MonoBehaviour
         // patching one entry.
         if (item == null)
         {
-            RefreshUI();  // 🚩 卖出车为空时，直接刷新全部物品
+            RefreshUI();  // 卖出车为空时，直接刷新全部物品
             return;
         }
 
@@ -416,7 +415,7 @@ public class MarketSceneManager : MonoBehaviour
         }
 
         // 4) 实例化 PromotionDialog 预制体
-        //    promotionDialogPrefab 是你在 MarketSceneManager 里挂好的那个字段，指向示范图里的预制体
+        //    promotionDialogPrefab 是 MarketSceneManager 里挂好的字段
         GameObject dlgObj = Instantiate(promotionDialogPrefab, canvas.transform, false);
         dlgObj.transform.localPosition = Vector3.zero;
         dlgObj.transform.localScale = Vector3.one;
@@ -425,7 +424,7 @@ public class MarketSceneManager : MonoBehaviour
         var dialog = dlgObj.GetComponent<PromotionDialog>();
         if (dialog != null)
         {
-            // onConfirm 回调里写：调用 ApplyTrendPromotion(selectedCategory)
+            // onConfirm 回调：调用 ApplyTrendPromotion(selectedCategory)
             dialog.Init(ownedCats, (TradeItemCategory selectedCategory) =>
             {
                 ApplyTrendPromotion(selectedCategory);
@@ -437,7 +436,7 @@ public class MarketSceneManager : MonoBehaviour
         }
     }
 
-    // 同时，在 MarketSceneManager 里要有一个方法，用来把选中的类别真正应用到 currentMarket：
+    // 把选中的类别应用为本港口的推广
     private void ApplyTrendPromotion(TradeItemCategory category)
     {
         int boostPercent = 15; // 基础推广幅度
@@ -480,7 +479,7 @@ public class MarketSceneManager : MonoBehaviour
             text.text = $"{label} ({remaining})";
         }
 
-        // 🔒 Only allow click when in Buy mode and remaining > 0
+        // Only allow click when in Buy mode and remaining > 0
         expandProcurementButton.interactable = remaining > 0 && currentMode == MarketMode.Buy;
     }
     private void OnExpandProcurement()
@@ -522,7 +521,7 @@ public class MarketSceneManager : MonoBehaviour
         DialogueManager.Instance.ShowSystemMessage("市场商品的库存量增加了！");
     }
 
-    // ★ 配表：等级 → 次数
+    // 配表：等级 → 次数
     public static int GetExpandUsesByLevel(int level)
     {
         if (level >= 10) return 4;
@@ -531,7 +530,7 @@ public class MarketSceneManager : MonoBehaviour
         return 1; // level 1–3
     }
 
-    // ★ InventoryAmount 生成方式
+    // 拓品基础库存量生成方式
     private float GetBaseExpandAmount(TradeItemData item)
     {
         switch (item.category)
@@ -671,11 +670,11 @@ public class MarketSceneManager : MonoBehaviour
                              .OrderByDescending(m => m.item.baseCost))
             {
                 int inCart = GetCartQuantityForItem(mi.item);
-                int available = Mathf.Max(0, mi.supply - inCart);  // ✅ 减去购物车中的数量
+                int available = Mathf.Max(0, mi.supply - inCart);  // 减去购物车中的数量
                 CreateItemEntry(mi.item, available, mi.item.baseCost, false);
             }
 
-            // ✅ 一定要确保更新按钮状态
+            // 一定要确保更新按钮状态
             UpdateBuyAllButtonState();
         }
 
@@ -740,8 +739,8 @@ public class MarketSceneManager : MonoBehaviour
         string label_Price = LocalizationSettings.StringDatabase
             .GetLocalizedString("UITexts", "Price");
         string label_Supply = isSell ?
-        LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Owned") :   // ✅ 卖出模式用 "owned"
-        LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Supply");       // ✅ 买入模式用 "supply"
+        LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Owned") :   // 卖出模式用 "owned"
+        LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Supply");       // 买入模式用 "supply"
 
         priceText.text = $"{label_Price} {price}";
         var supplyText = entryGO.transform.Find("Supply")
@@ -810,7 +809,7 @@ public class MarketSceneManager : MonoBehaviour
         }
         else
         {
-            // 3. 买入按钮也要改成打开 TradeDialog
+            // 3. 买入模式：按钮打开 TradeDialog
             btn.onClick.AddListener(() =>
             {
                 // ① 在 currentMarket.marketItems 里找到对应的 MarketItem
@@ -877,11 +876,11 @@ public class MarketSceneManager : MonoBehaviour
             // An empty previous scene or the boot scene falls back to PortScene.
             if (!string.IsNullOrEmpty(prevScene) && prevScene != "BootScene")
             {
-                SceneTracker.Instance.ReturnToLastScene(); // 👈 自动返回上一个场景
+                SceneTracker.Instance.ReturnToLastScene(); // 自动返回上一个场景
             }
             else
             {
-                SceneManager.LoadScene("PortScene"); // 👈 默认或 fallback 返回 PortScene
+                SceneManager.LoadScene("PortScene"); // 默认或 fallback 返回 PortScene
             }
         }
 
@@ -968,31 +967,31 @@ public class MarketSceneManager : MonoBehaviour
         // money 5 units gives 5.
         int trueMax = Mathf.Min(supplyMax, remainingCapacity, moneyMax);
 
-        // ✅ 如果最大可购买量小于等于 0，提示原因；否则弹出购买对话框
+        // 如果最大可购买量小于等于 0，提示原因；否则弹出购买对话框
         if (trueMax <= 0)
         {
-            // 🚫 比如：钱不够买1件
+            // 比如：钱不够买1件
             if (currentMoney < mi.item.baseCost)
             {
                 DialogueManager.Instance.ShowSystemMessage(
                     LocalizationSettings.StringDatabase.GetLocalizedString("Market", "Buy_NotEnoughMoney")
                 );
             }
-            // 🚫 舱位已满
+            // 舱位已满
             else if (remainingCapacity <= 0)
             {
                 DialogueManager.Instance.ShowSystemMessage(
                     LocalizationSettings.StringDatabase.GetLocalizedString("Market", "Buy_CargoFull")
                 );
             }
-            // 🚫 港口库存不足
+            // 港口库存不足
             else if (supplyMax <= 0)
             {
                 DialogueManager.Instance.ShowSystemMessage(
                     LocalizationSettings.StringDatabase.GetLocalizedString("Market", "Buy_StockEmpty")
                 );
             }
-            // 🚫 其他未预料的失败情况
+            // 其他未预料的失败情况
             else
             {
                 DialogueManager.Instance.ShowSystemMessage(
@@ -1005,7 +1004,7 @@ public class MarketSceneManager : MonoBehaviour
 
 
 
-        // ✅ 弹出 TradeDialog 让玩家选择购买数量
+        // 弹出 TradeDialog 让玩家选择购买数量
         ShowTradeDialog(
              mi.item,
              currentValue: 0,
@@ -1150,7 +1149,7 @@ public class MarketSceneManager : MonoBehaviour
               });
         }
 
-        // 3) 💥 刷新购物车总价文本
+        // 3) 刷新购物车总价文本
         string formatTotalprice = LocalizationSettings.StringDatabase
            .GetLocalizedString("Market", "Cart_TotalPrice");
 
@@ -1160,11 +1159,11 @@ public class MarketSceneManager : MonoBehaviour
       );
 
 
-        // 4) 💥 刷新购物车货物量文本
+        // 4) 刷新购物车货物量文本
         string formatCart = LocalizationSettings.StringDatabase
             .GetLocalizedString("Market", "Cart_Cargo");
 
-        // 然后用它格式化你的两段数据
+        // 用它格式化两段数据
         cartCargoText.text = string.Format(
             formatCart,
             currentCargoLoad + totalQty,
@@ -1187,7 +1186,7 @@ public class MarketSceneManager : MonoBehaviour
         }
 
 
-        // ✅ 刷新“全部加入购物车”和“模式切换”按钮状态
+        // 刷新“全部加入购物车”和“模式切换”按钮状态
         UpdateAddAllToCartButtonState();
         UpdateHaggleButtonText();
 
@@ -1252,24 +1251,24 @@ public class MarketSceneManager : MonoBehaviour
     /// </summary>
     private void OnHaggle()
     {
-        // ⚙ 如果购物车为空，直接不执行讨价逻辑
+        // 如果购物车为空，直接不执行讨价逻辑
         if (shoppingCart.Count == 0)
         {
             return;
         }
 
-        // ⚙ 如果剩余次数为 0，也禁止讨价
+        // 如果剩余次数为 0，也禁止讨价
         if (haggleRemaining <= 0)
         {
             return;
         }
 
-        // 🎲 随机 60%–90% 的讨价成功概率
+        // 随机 60%–90% 的讨价成功概率
         float clampedBaseSuccessRate = UnityEngine.Random.Range(0.6f, 0.9f);
 
         if (UnityEngine.Random.value < clampedBaseSuccessRate)
         {
-            // ✅ 讨价成功，降价 5%–20%
+            // 讨价成功，降价 5%–20%
             float pct    = UnityEngine.Random.Range(0.05f, 0.2f);
             float factor = 1f - pct;
             // One haggle lowers every line in the cart by the same factor, and repeated successes
@@ -1294,7 +1293,7 @@ public class MarketSceneManager : MonoBehaviour
             // 推送系统消息
             DialogueManager.Instance.ShowSystemMessage(successString);
 
-            // ✅ 额外播放金币音效
+            // 额外播放金币音效
             AudioClip haggleSuccessClip = Resources.Load<AudioClip>("Sounds/shine-193240");
             if (haggleSuccessClip != null && AudioManager.Instance != null)
             {
@@ -1313,7 +1312,7 @@ public class MarketSceneManager : MonoBehaviour
         }
         else
         {
-            // ❌ 讨价失败，立刻耗尽并禁用
+            // 讨价失败，立刻耗尽并禁用
             haggleRemaining = 0;
             GameManager.Instance.SaveHaggleRemaining(
                 GameManager.Instance.currentPort, haggleRemaining);
@@ -1322,7 +1321,7 @@ public class MarketSceneManager : MonoBehaviour
             string failString = GetHaggleFailLine(msgIndex);
             DialogueManager.Instance.ShowSystemMessage(failString);
 
-            // ✅ 播放失败音效
+            // 播放失败音效
             AudioClip haggleFailClip = Resources.Load<AudioClip>("Sounds/fail-234710");
             if (haggleFailClip != null && AudioManager.Instance != null)
             {
@@ -1371,7 +1370,7 @@ public class MarketSceneManager : MonoBehaviour
 
         }
 
-        // ✅ 如果市场里根本没货，也视为不可用
+        // 如果市场里根本没货，也视为不可用
         if (!anyAvailable)
         {
             addAllToCartButton.interactable = false;
@@ -1470,7 +1469,7 @@ public class MarketSceneManager : MonoBehaviour
             // reduced stock on later visits.
             if (mi != null) mi.supply -= ci.quantity;
 
-            // ★ 购买后触发剧情
+            // 购买后触发剧情
             StoryEventManager.Instance.TriggerEvent("BuyItem:" + ci.item.itemKey);
            
         }
@@ -1478,7 +1477,7 @@ public class MarketSceneManager : MonoBehaviour
 
 
 
-        // 5) 💡 保存库存 （在 SavePortInventory 里已经把市场 mi.supply 写回 SceneData，这样下次回来就是新的兑换剩余量）
+        // 4) 保存库存 （SavePortInventory 把市场 mi.supply 写回 GameManager，这样下次回来就是新的兑换剩余量）
         GameManager.Instance.SavePortInventory(
         GameManager.Instance.currentPort,
             currentMarket
@@ -1496,10 +1495,10 @@ public class MarketSceneManager : MonoBehaviour
 
 
 
-        // 4) 清空购物车
+        // 5) 清空购物车
         shoppingCart.Clear();
 
-        // 5) 刷新 UI
+        // 6) 刷新 UI
         RefreshCartUI();
         RefreshUI();
     }
@@ -1629,7 +1628,7 @@ public class MarketSceneManager : MonoBehaviour
         // Moved to last sibling so the dialog draws above the market lists on the shared canvas.
         tradeDialogInstance.transform.SetAsLastSibling();
 
-        // ✅ 可通用字段
+        // 可通用字段
         var titleText = tradeDialogInstance.transform.Find("Title")?.GetComponent<TMP_Text>();
         var descText = tradeDialogInstance.transform.Find("Desc")?.GetComponent<TMP_Text>();
 
@@ -1637,7 +1636,7 @@ public class MarketSceneManager : MonoBehaviour
         var input = tradeDialogInstance.transform.Find("QuantityInput")?.GetComponent<TMP_InputField>();
         var hintText = tradeDialogInstance.transform.Find("HintText")?.GetComponent<TMP_Text>();
 
-        // ✅ 动作按钮兼容名称
+        // 动作按钮兼容名称
         var allButtons = tradeDialogInstance.GetComponentsInChildren<Button>(true);
 
 
@@ -1661,11 +1660,11 @@ public class MarketSceneManager : MonoBehaviour
 
 
 
-        // Initialize proﬁt/gain preview references
+        // Initialize profit/gain preview references
         TMP_Text gainText = null;
         TMP_Text profitText = null;
 
-        // Only in Sell mode, grab the two new preview texts
+        // Only in Sell mode, grab the two preview texts
         if (mode == TradeMode.Sell)
         {
             gainText = tradeDialogInstance.transform
@@ -1694,7 +1693,7 @@ public class MarketSceneManager : MonoBehaviour
                "Market", catKey);
             Debug.Log($"[TradeDialog] Category Key = {catKey}, Localized = {localizedCat}");
 
-            catText.text = localizedCat;  // ✅ 用本地化后的文字来显示
+            catText.text = localizedCat;  // 用本地化后的文字来显示
 
         }
 
@@ -1814,7 +1813,7 @@ public class MarketSceneManager : MonoBehaviour
             });
         }
 
-        // ✅ Allocate the SellAll listener for the sell prefab
+        // Allocate the SellAll listener for the sell prefab
         if (sellAllButton != null && mode == TradeMode.Sell)
         {
             sellAllButton.onClick.RemoveAllListeners();

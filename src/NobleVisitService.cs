@@ -278,7 +278,7 @@ public class NobleVisitService : MonoBehaviour
             yield break;
         }
 
-        // 3.1 角色对话
+        // 角色对话
         bool dialogueFinished = false;
         // Four lines, all spoken by the same speaker id. That id is also what selects the name and
         // portrait.
@@ -292,7 +292,7 @@ public class NobleVisitService : MonoBehaviour
         DialogueManager.Instance.ShowDialogueBySpeakerIds(line, () => dialogueFinished = true, immersiveMode: true, showNameAndPortrait: true);
         yield return new UnityEngine.WaitUntil(() => dialogueFinished);
 
-        // 3.2 询问是否支付
+        // 询问是否支付
         bool choiceMade = false;
         bool confirmChosen = false;
         DialogueManager.Instance.ShowSystemChoiceWithCustomButtonText(
@@ -309,7 +309,7 @@ public class NobleVisitService : MonoBehaviour
 
         if (confirmChosen)
         {
-            // 3.3 成功分支
+            // 成功分支
             if (GameManager.Instance.money >= 500000)
             {
                 GameManager.Instance.money -= 500000;
@@ -369,7 +369,7 @@ public class NobleVisitService : MonoBehaviour
             yield break;
         }
 
-        // 3.1 角色对话
+        // 角色对话
         bool dialogueFinished = false;
         var line = new List<(string, string)>
         {
@@ -381,7 +381,7 @@ public class NobleVisitService : MonoBehaviour
         DialogueManager.Instance.ShowDialogueBySpeakerIds(line, () => dialogueFinished = true, immersiveMode: true, showNameAndPortrait: true);
         yield return new UnityEngine.WaitUntil(() => dialogueFinished);
 
-        // 3.2 询问是否支付
+        // 询问是否支付
         bool choiceMade = false;
         bool confirmChosen = false;
         DialogueManager.Instance.ShowSystemChoiceWithCustomButtonText(
@@ -396,7 +396,7 @@ public class NobleVisitService : MonoBehaviour
 
         if (confirmChosen)
         {
-            // 3.3 成功分支
+            // 成功分支
             if (GameManager.Instance.money >= 2000000)
             {
                 GameManager.Instance.money -= 2000000;

@@ -41,7 +41,7 @@ public class PirateEventUI : MonoBehaviour
     /// </summary>
     public void Show(PirateEvent pirate)
     {
-        currentPirateEvent = pirate; // ✅ 记录当前事件
+        currentPirateEvent = pirate; // 记录当前事件
 
         panel.SetActive(true);
         descriptionText.text = pirate.description;
@@ -217,7 +217,7 @@ public class PirateEventUI : MonoBehaviour
         ShipController.Instance.allowDoubleClickUnlock = true;
         ShipController.Instance.EnableMovement();
 
-        // ✅ 如果是逃跑状态，完成事件
+        // 如果是逃跑状态，完成事件
         if (currentPirateEvent != null && currentPirateEvent.response == PirateEvent.PirateResponse.Run)
         {
             currentPirateEvent.Complete();

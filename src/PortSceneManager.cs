@@ -175,7 +175,7 @@ public class PortSceneManager : MonoBehaviour
                 text: $"这儿可不是{displayText}！",
                 choices: null, lockMovement: true
                 );
-            return; // ❌ 阻止跳转
+            return; // 阻止跳转
         }
 
         switch (target)

@@ -98,7 +98,7 @@ public class PortUI : MonoBehaviour
         tradingCenterButton.onClick.RemoveAllListeners();
         tradingCenterButton.onClick.AddListener(() => OpenTradingCenter(port));
 
-        // 关键：锁定船只，防止 double-click 影响
+        // 锁定船只，防止 double-click 影响
         currentShip.DisableMovement();
         // Locks double-click unlocking so the ship stays put while the pop-up is open.
         if (ShipController.Instance != null)

@@ -25,7 +25,7 @@ public class PromotionDialog : MonoBehaviour
     private TradeItemCategory? selectedCategory;
     private Action<TradeItemCategory> onConfirm;
 
-    // 初始化分类选择面板（美观版）
+    // 初始化分类选择面板
     public void Init(HashSet<TradeItemCategory> categories, Action<TradeItemCategory> onConfirm)
     {
         this.onConfirm = onConfirm;

@@ -373,7 +373,7 @@ private void SortSellCartByProfit()
         {
             MarketSceneManager.Instance.RefreshUI();
             MarketSceneManager.Instance.RefreshCargoUI();
-            // ★ 在这里调用空货检测
+            // 调用空货检测
             MarketSceneManager.Instance.CheckSellModeEmpty();
         }
         OnSellCartChanged?.Invoke(null);

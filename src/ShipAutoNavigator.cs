@@ -58,7 +58,7 @@ public class ShipAutoNavigator : MonoBehaviour
             return;
         }
 
-        // 🔵 在 WaypointManager 里找到 portName 对应的 SeaWaypoint
+        // 在 WaypointManager 里找到 portName 对应的 SeaWaypoint
         SeaWaypoint target = null;
         // Matches on the GameObject name, taking the first found.
         foreach (var w in WaypointManager.GetAll())
@@ -77,7 +77,7 @@ public class ShipAutoNavigator : MonoBehaviour
             return;
         }
 
-        // 🔵 找出自动航海的起点 waypoint
+        // 找出自动航海的起点 waypoint
         SeaWaypoint startWaypoint = ship.currentWaypoint ?? FindNearestWaypoint(ship.transform.position);
         if (startWaypoint == null)
         {
@@ -86,7 +86,7 @@ public class ShipAutoNavigator : MonoBehaviour
             return;
         }
 
-        // 🔵 计算路径
+        // 计算路径
         var path = SeaPathfinder.FindPath(startWaypoint, target);
         if (path == null || path.Count == 0)
         {
@@ -95,7 +95,7 @@ public class ShipAutoNavigator : MonoBehaviour
             return;
         }
 
-        // 🔵 自动航行（到达目标后执行 onArriveCallback）
+        // 自动航行（到达目标后执行 onArriveCallback）
         StartAutoNavigate(path, onArriveCallback);
     }
 
@@ -122,7 +122,7 @@ public class ShipAutoNavigator : MonoBehaviour
         // A destroyed waypoint in the path stops navigation without calling back.
         if (!isNavigating || path == null || currentIndex >= path.Count) return;
 
-        // 🔍 添加空检查，防止 Missing 引用
+        // 空检查，防止 Missing 引用
         if (path[currentIndex] == null)
         {
             StopAutoNavigate();
@@ -164,15 +164,14 @@ public class ShipAutoNavigator : MonoBehaviour
             }
         }
 
-        // 🧭 转向
+        // 转向
         dir.Normalize();
         Quaternion targetRot = Quaternion.LookRotation(Vector3.forward, dir);
         float angleDiff = Quaternion.Angle(transform.rotation, targetRot);
 
         transform.rotation = Quaternion.RotateTowards(transform.rotation, targetRot, ship.rotationSpeed * Time.deltaTime);
 
-        // 🚢 移动（角度差小于 3 度才移动）
-        // 🔍 角度接近后再移动
+        // 移动（角度差小于 3 度才移动）
         if (angleDiff < 3f)
         {
             float speed = ship.CalculateCurrentSpeed();

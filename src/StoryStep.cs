@@ -26,5 +26,5 @@ public class StoryStep
     /// Runtime-only result of the choice, so it never persists between loads.
     /// </summary>
     [System.NonSerialized]
-    public bool choiceResult;   // ← 不要 serialize，运行时结果
+    public bool choiceResult;   // 不要 serialize，运行时结果
 }

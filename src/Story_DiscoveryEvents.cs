@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// === 1. LuandaEvent.cs ===
+// === LuandaEvent ===
 public class LuandaEvent : SeaEvent
 {
     /// <summary>
@@ -30,7 +30,7 @@ public class LuandaEvent : SeaEvent
     }
 }
 
-// === 2. SenegalEvent.cs ===
+// === SenegalEvent ===
 public class SenegalEvent : SeaEvent
 {
     private const string SAVE_KEY = "DiscoverySenegal";
@@ -49,7 +49,7 @@ public class SenegalEvent : SeaEvent
     }
 }
 
-// === 3. SierraLeoneEvent.cs ===
+// === SierraLeoneEvent ===
 public class SierraLeoneEvent : SeaEvent
 {
     private const string SAVE_KEY = "DiscoverySierraLeone";

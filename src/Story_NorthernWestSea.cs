@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// === 1. CalmTheCrew.cs （平息动乱） ===
+// === CalmTheCrew （平息动乱） ===
 public class CalmTheCrew : SeaEvent
 {
     /// <summary>
@@ -32,7 +32,7 @@ public class CalmTheCrew : SeaEvent
     }
 }
 
-// === 2. EnteringNorthSeaEvent.cs （进入北海） ===
+// === EnteringNorthSeaEvent （进入北海） ===
 public class EnteringNorthSeaEvent : SeaEvent
 {
     private const string SAVE_KEY = "EnteringNorthSea";
@@ -53,7 +53,7 @@ public class EnteringNorthSeaEvent : SeaEvent
     }
 }
 
-// === 3. GhostShip.cs （幽灵船） ===
+// === GhostShip （幽灵船） ===
 public class GhostShip : SeaEvent
 {
     private const string SAVE_KEY = "GhostShip";
@@ -74,7 +74,7 @@ public class GhostShip : SeaEvent
     }
 }
 
-// === 4. MeetJohnIIFromCarib.cs （从加勒比返航遇见约翰二世） ===
+// === MeetJohnIIFromCarib （从加勒比返航遇见约翰二世） ===
 public class MeetJohnIIFromCarib : SeaEvent
 {
     private const string SAVE_KEY = "MeetJohnIIFromCarib";
@@ -95,7 +95,7 @@ public class MeetJohnIIFromCarib : SeaEvent
     }
 }
 
-// === 5. MirageOfAtlantic.cs （大西洋的海市蜃楼） ===
+// === MirageOfAtlantic （大西洋的海市蜃楼） ===
 public class MirageOfAtlantic : SeaEvent
 {
     private const string SAVE_KEY = "MirageOfAtlantic";
@@ -116,7 +116,7 @@ public class MirageOfAtlantic : SeaEvent
     }
 }
 
-// === 6. SeaWithoutWind.cs （无风之海) ===
+// === SeaWithoutWind （无风之海) ===
 public class SeaWithoutWind : SeaEvent
 {
     private const string SAVE_KEY = "SeaWithoutWind";

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Localization.Settings;
 
 
-// === 1. CaboVerdeWindEvent.cs ===
+// === CaboVerdeWindEvent ===
 public class CaboVerdeWindEvent : SeaEvent
 {
     public override void TriggerEvent(SeaEventManager manager)
@@ -78,7 +78,7 @@ public class CaboVerdeWindEvent : SeaEvent
     }
 }
 
-// === 2. CapeBojadorEvent.cs ===
+// === CapeBojadorEvent ===
 public class CapeBojadorEvent : SeaEvent
 {
     public override void TriggerEvent(SeaEventManager manager)

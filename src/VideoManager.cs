@@ -100,7 +100,7 @@ public class VideoManager : MonoBehaviour
         vp.Play();
     }
 
-    // 新增：清理透明缓冲区
+    // 清理透明缓冲区
     private void ClearRenderTexture(RenderTexture rt)
     {
         if (rt == null) return;
