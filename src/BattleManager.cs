@@ -676,13 +676,13 @@ public class BattleManager : MonoBehaviour
                     {
                         // AddItem(string,int) is looked up by reflection. If it is absent, each
                         // item is only logged and not stored.
-                        var miGM = GameManager.Instance.GetType().GetMethod(
+                        var addItemMethod = GameManager.Instance.GetType().GetMethod(
                             "AddItem",
                             new System.Type[] { typeof(string), typeof(int) });
 
-                        if (miGM != null)
+                        if (addItemMethod != null)
                         {
-                            miGM.Invoke(GameManager.Instance, new object[] { kv.Key, kv.Value });
+                            addItemMethod.Invoke(GameManager.Instance, new object[] { kv.Key, kv.Value });
                         }
                         else
                         {
@@ -728,8 +728,8 @@ public class BattleManager : MonoBehaviour
             GameObject defeatPopup = Resources.Load<GameObject>("Prefabs/DuelDefeatUI");
             if (defeatPopup != null)
             {
-                GameObject lootPopup = Instantiate(defeatPopup);
-                var controller = lootPopup.GetComponent<DuelDefeatUI>();
+                GameObject defeatInstance = Instantiate(defeatPopup);
+                var controller = defeatInstance.GetComponent<DuelDefeatUI>();
                 if (controller != null)
                 {
                     controller.Setup($"你战败了，无情的海盗夺走了你的一切，把你丢进了海里。");

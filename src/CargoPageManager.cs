@@ -31,10 +31,10 @@ public class CargoPageManager : MonoBehaviour
         int totalCost = 0;
 
         // 遍历所有货物
-        foreach (var pair in GameManager.Instance.cargo.Values)
+        foreach (var cargoEntry in GameManager.Instance.cargo.Values)
         {
             // 通过名称加载 TradeItemData 数据资产
-            var itemData = Resources.Load<TradeItemData>("Data/Goods/"+pair.itemKey);
+            var itemData = Resources.Load<TradeItemData>("Data/Goods/"+cargoEntry.itemKey);
             // Cargo whose data asset is missing is neither shown nor counted in the totals.
             if (itemData == null) continue;
 
@@ -43,10 +43,10 @@ public class CargoPageManager : MonoBehaviour
 
             // 设置显示内容
             entry.transform.Find("Name").GetComponent<TMP_Text>().text = itemData.itemName.GetLocalizedString();
-            entry.transform.Find("Quantity").GetComponent<TMP_Text>().text = pair.quantity.ToString("N0");
-            entry.transform.Find("AvgPrice").GetComponent<TMP_Text>().text = pair.AveragePrice.ToString("F0");
+            entry.transform.Find("Quantity").GetComponent<TMP_Text>().text = cargoEntry.quantity.ToString("N0");
+            entry.transform.Find("AvgPrice").GetComponent<TMP_Text>().text = cargoEntry.AveragePrice.ToString("F0");
             // Total is average price times quantity, e.g. 12.4 × 10 shows 124.
-            entry.transform.Find("Total").GetComponent<TMP_Text>().text = (pair.AveragePrice * pair.quantity).ToString("F0");
+            entry.transform.Find("Total").GetComponent<TMP_Text>().text = (cargoEntry.AveragePrice * cargoEntry.quantity).ToString("F0");
 
             // 设置图标
             var icon = entry.transform.Find("Icon").GetComponent<UnityEngine.UI.Image>();
@@ -56,10 +56,10 @@ public class CargoPageManager : MonoBehaviour
             }
 
             // 累加总计
-            totalQty += pair.quantity;
+            totalQty += cargoEntry.quantity;
             // Truncated per item, so the summed total can fall below the sum of the rounded row
             // totals.
-            totalCost += (int)(pair.AveragePrice * pair.quantity);
+            totalCost += (int)(cargoEntry.AveragePrice * cargoEntry.quantity);
         }
 
         // 船队最大载货数量

@@ -186,9 +186,9 @@ public class DialogueManager : MonoBehaviour
             return;
         }
 
-        var wholeDialog = dialogueQueue.Dequeue();
-        string speakerName = wholeDialog.name;
-        string sentence = wholeDialog.sentence;
+        var nextLine = dialogueQueue.Dequeue();
+        string speakerName = nextLine.name;
+        string sentence = nextLine.sentence;
         nameText.text = speakerName;
         currentSentence = sentence;
 

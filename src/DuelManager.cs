@@ -42,25 +42,25 @@ public class DuelManager : MonoBehaviour
     }
 
     // 启动决斗（由 DuelUiManager 调用）
-    public void StartDuel(CharacterInfo a, CharacterInfo b)
+    public void StartDuel(CharacterInfo playerCharacter, CharacterInfo enemyCharacter)
     {
         // A second StartDuel while one is running is ignored, so HP and round cannot be reset
         // mid-fight.
         if (isDuelActive) return;
 
-        player = a;
-        enemy = b;
-        playerHP = a.maxHP;
-        enemyHP = b.maxHP;
+        player = playerCharacter;
+        enemy = enemyCharacter;
+        playerHP = playerCharacter.maxHP;
+        enemyHP = enemyCharacter.maxHP;
         round = 1;
         isDuelActive = true;
         // Opens the input gate that PlayerChoose checks; it stays closed until the round's
         // animation and HP bars finish.
         waitingPlayerAction = true;
 
-        DuelUiManager.Instance.Log($"⚔️ 决斗开始！ {a.name.GetLocalizedString()} VS {b.name.GetLocalizedString()}");
+        DuelUiManager.Instance.Log($"⚔️ 决斗开始！ {playerCharacter.name.GetLocalizedString()} VS {enemyCharacter.name.GetLocalizedString()}");
         // 更新 UI（显示 Character 名字、头像、初始 HP）
-        DuelUiManager.Instance.SetupCharacters(a, b);
+        DuelUiManager.Instance.SetupCharacters(playerCharacter, enemyCharacter);
         // 开始按钮禁用，战斗按钮启用
         DuelUiManager.Instance.SetStartButtonInteractable(false);
         DuelUiManager.Instance.SetActionButtonsInteractable(true);

@@ -19,7 +19,7 @@ public class FleetPageManager : MonoBehaviour
         // added; nothing here counts children, so the overlap is harmless.
         foreach (Transform child in fleetListParent) Destroy(child.gameObject);
 
-        int cargo = 0;
+        int cargoCapacity = 0;
         foreach (var ship in GameManager.Instance.ownedShips)
         {
             var go = Instantiate(fleetShipEntryPrefab, fleetListParent);
@@ -41,10 +41,10 @@ public class FleetPageManager : MonoBehaviour
             go.transform.Find("Icon").GetComponent<Image>().sprite = ship.data.icon;
             // The total sums each ship's capacity, e.g. ships of 100 and 250 give 350, not the
             // cargo currently carried.
-            cargo += ship.data.cargoCapacity;
+            cargoCapacity += ship.data.cargoCapacity;
         }
 
-        totalCargoText.text = string.Format(LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Label_TotalCargo"), cargo);
+        totalCargoText.text = string.Format(LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Label_TotalCargo"), cargoCapacity);
         // Unlike cargo, sailor totals come from GameManager rather than the per-ship loop, so the
         // rows and this line can disagree.
         totalSailorsText.text = string.Format(LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Label_TotalSailors"),

@@ -104,13 +104,13 @@ public static class FormationManager
     {
         List<Vector3> positions = new List<Vector3>();
         // The ring radius grows with the square root of count; count 10 gives radius 4.
-        int layers = Mathf.CeilToInt(Mathf.Sqrt(count));
+        int radius = Mathf.CeilToInt(Mathf.Sqrt(count));
 
         for (int i = 0; i < count; i++)
         {
             // Points sit evenly on one circle; angle 0 is at (+radius, 0).
             float angle = (float)i * Mathf.PI * 2 / count;
-            Vector3 p = new Vector3(Mathf.Cos(angle) * layers, Mathf.Sin(angle) * layers, 0f);
+            Vector3 p = new Vector3(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius, 0f);
             positions.Add(p);
         }
         return positions.ToArray();
@@ -138,7 +138,7 @@ public static class FormationManager
         float rotationDeg = 90f; // 旋转角度
 
         // A 蛇：头在左侧(-headOffsetX)，每行多一个
-        List<Vector3> tempA = new List<Vector3>();
+        List<Vector3> snakeA = new List<Vector3>();
         {
             // A triangle with n rows holds n(n+1)/2 ships, so ceil(sqrt(2n)) rows are enough.
             // countA 5 gives 4 rows, filled as 1, 2, 2, and the loop stops once index reaches
@@ -155,14 +155,14 @@ public static class FormationManager
                 for (int col = 0; col < colsInRow; col++)
                 {
                     float xPos = -headOffsetX + col * colSpacingX - rowCenterOffset;
-                    tempA.Add(new Vector3(xPos, yPos, 0f));
+                    snakeA.Add(new Vector3(xPos, yPos, 0f));
                     index++;
                 }
             }
         }
 
         // B 蛇：头在右侧(headOffsetX)，每行多一个
-        List<Vector3> tempB = new List<Vector3>();
+        List<Vector3> snakeB = new List<Vector3>();
         {
             int layers = Mathf.CeilToInt(Mathf.Sqrt(2 * countB));
             int index = 0;
@@ -175,7 +175,7 @@ public static class FormationManager
                 for (int col = 0; col < colsInRow; col++)
                 {
                     float xPos = headOffsetX + col * colSpacingX - rowCenterOffset;
-                    tempB.Add(new Vector3(xPos, yPos, 0f));
+                    snakeB.Add(new Vector3(xPos, yPos, 0f));
                     index++;
                 }
             }
@@ -183,8 +183,8 @@ public static class FormationManager
 
         // 合并 A、B 两条蛇，形成初步横向排布
         List<Vector3> combined = new List<Vector3>();
-        combined.AddRange(tempA);
-        combined.AddRange(tempB);
+        combined.AddRange(snakeA);
+        combined.AddRange(snakeB);
 
         // 计算阵型中心点
         Vector3 center = Vector3.zero;

@@ -346,8 +346,8 @@ public class MarketSceneManager : MonoBehaviour
                 txtSup.text = $"{label} {avail}";
             }
 
-            var btnSup = entry.GetComponent<Button>();
-            btnSup.interactable = avail > 0;
+            var entryButton = entry.GetComponent<Button>();
+            entryButton.interactable = avail > 0;
 
             var cg = entry.GetComponent<CanvasGroup>();
             cg.alpha = (avail > 0) ? 1f : 0.5f;
@@ -515,8 +515,8 @@ public class MarketSceneManager : MonoBehaviour
 
 
         // 音效
-        var clickClip = Resources.Load<AudioClip>("Sounds/shine-193240");
-        if (clickClip != null) AudioManager.Instance.PlaySFX(clickClip);
+        var successClip = Resources.Load<AudioClip>("Sounds/shine-193240");
+        if (successClip != null) AudioManager.Instance.PlaySFX(successClip);
 
         DialogueManager.Instance.ShowSystemMessage("市场商品的库存量增加了！");
     }
@@ -1118,9 +1118,9 @@ public class MarketSceneManager : MonoBehaviour
               .onClick.AddListener(() =>
               {
                   // 当前要编辑的条目，supply 从市场拿
-                  var mark = Array.Find(currentMarket.marketItems, x => x.item == ci.item);
+                  var marketItem = Array.Find(currentMarket.marketItems, x => x.item == ci.item);
                   // A missing market item falls back to 9999 so supply does not limit the edit.
-                  int supplyMax = (mark != null) ? mark.supply : 9999;
+                  int supplyMax = (marketItem != null) ? marketItem.supply : 9999;
 
                   // 本船余量扣除当前条目数量，再容纳
                   int otherQty = GetCartTotalQuantity() - ci.quantity;
@@ -1264,9 +1264,9 @@ public class MarketSceneManager : MonoBehaviour
         }
 
         // 随机 60%–90% 的讨价成功概率
-        float clampedBaseSuccessRate = UnityEngine.Random.Range(0.6f, 0.9f);
+        float successRate = UnityEngine.Random.Range(0.6f, 0.9f);
 
-        if (UnityEngine.Random.value < clampedBaseSuccessRate)
+        if (UnityEngine.Random.value < successRate)
         {
             // 讨价成功，降价 5%–20%
             float pct    = UnityEngine.Random.Range(0.05f, 0.2f);
@@ -1483,10 +1483,10 @@ public class MarketSceneManager : MonoBehaviour
             currentMarket
         );
 
-        AudioClip clickClip = Resources.Load<AudioClip>("Sounds/Coins");
-        if (clickClip != null && AudioManager.Instance != null)
+        AudioClip coinClip = Resources.Load<AudioClip>("Sounds/Coins");
+        if (coinClip != null && AudioManager.Instance != null)
         {
-            AudioManager.Instance.PlaySFX(clickClip);
+            AudioManager.Instance.PlaySFX(coinClip);
         }
         else
         {
@@ -1564,21 +1564,21 @@ public class MarketSceneManager : MonoBehaviour
     public void AllowOnlyItems(params string[] items) => SetItemRestriction(true, items);
 
     /// <summary>追加某个物品进白名单</summary>
-    public void AllowItem(string itemName)
+    public void AllowItem(string itemKey)
     {
         // Adding a key turns the restriction on, so with an empty list before, only this item
         // stays usable.
         itemRestrictionEnabled = true;
-        allowedItemKeys.Add(itemName);
+        allowedItemKeys.Add(itemKey);
         UpdateItemButtons();
     }
 
     /// <summary>从白名单中去掉某个物品</summary>
-    public void DisallowItem(string itemName)
+    public void DisallowItem(string itemKey)
     {
         // Removing a key leaves the restriction on; it does not refresh the list, only existing
         // entries.
-        allowedItemKeys.Remove(itemName);
+        allowedItemKeys.Remove(itemKey);
         UpdateItemButtons();
     }
 

@@ -78,9 +78,9 @@ public class PirateEventUI : MonoBehaviour
         option1.onClick.AddListener(() =>
         {
             // Random.Range with ints excludes the upper bound, so this is a die roll of 1 to 6.
-            int escapeChance = Random.Range(1, 7);
+            int escapeRoll = Random.Range(1, 7);
             // Rolls 1 to 3 fail, giving a 50% chance to be caught and forced into battle.
-            if (escapeChance <= 3)
+            if (escapeRoll <= 3)
             {
                 DialogueManager.Instance.ShowDialogueBySpeakerIds(new List<(string, string)>
                 {

@@ -165,9 +165,9 @@ public class PortEntryHandler
     private static void ShowProgress(SupplyTaskProgress task)
     {
         // 播放提交音效
-        var delivered = Resources.Load<AudioClip>("Sounds/shine-193240");
-        if (delivered != null)
-            AudioManager.Instance.PlaySFX(delivered);
+        var submitClip = Resources.Load<AudioClip>("Sounds/shine-193240");
+        if (submitClip != null)
+            AudioManager.Instance.PlaySFX(submitClip);
         var lines = new List<string>();
         foreach (var req in task.requirements)
         {

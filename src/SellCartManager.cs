@@ -231,11 +231,11 @@ private void SortSellCartByProfit()
 
                 // Markup relative to cost: price 150 on cost 100 gives 0.5 and stays white; 200 or
                 // more gives 1.0 and shows gold; below cost shows red.
-                float fluctuation = ((float)ci.unitPrice - ci.item.baseCost) / ci.item.baseCost;
+                float markup = ((float)ci.unitPrice - ci.item.baseCost) / ci.item.baseCost;
 
-                if (fluctuation < 0)
+                if (markup < 0)
                     priceText.color = ColorHelper.ProfitNegativeRed;
-                else if (fluctuation >= 1f)
+                else if (markup >= 1f)
                     priceText.color = ColorHelper.Gold;
                 else
                     priceText.color = Color.white;
