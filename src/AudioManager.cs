@@ -238,8 +238,7 @@ public class AudioManager : MonoBehaviour
             {
                 // Scales by the per-scene volume, here for a clip already playing (PlayBGM then does
                 // nothing) and through the fade-in for a new one.
-                float finalVol = Instance.bgmVolume * entry.volume;
-                bgmSource.volume = finalVol;
+                bgmSource.volume = Instance.bgmVolume * entry.volume;
                 PlayBGM(entry.bgmClip, 1f, entry.loop, entry.volume);
                 break;
             }

@@ -630,7 +630,6 @@ public class BattleManager : MonoBehaviour
         yield return new WaitForSeconds(1.5f);
 
         // 统一数据结算
-        int playerShipCount = GameManager.Instance.ownedShips.Count;
         // Losses are written to ownedShips before experience and loot are handed out.
         ApplyShipLossesToGameManager();
         ApplyShipRetreatsToGameManager();

@@ -37,10 +37,8 @@ public class CapeOfGoodHopeEvent : SeaEvent
                     {
                         // If NavigateToPort finds no target, start or path, it calls back at
                         // once, so the rest of this chain still runs.
-                        var autoNavigator = ShipAutoNavigator.Instance;
-
                         // 让船自动航行到 CapeTown
-                        autoNavigator.NavigateToPort("CapeTownOuter", () =>
+                        ShipAutoNavigator.Instance.NavigateToPort("CapeTownOuter", () =>
                         {
                             DialogueManager.Instance.ShowSystemMessages(
                                 new List<string>

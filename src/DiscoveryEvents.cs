@@ -57,15 +57,11 @@ public class AzoresEvent : SeaEvent
     public override void TriggerEvent(SeaEventManager manager)
     {
         ShipController.Instance.DisableMovement();
-        var dm = DialogueManager.Instance;
 
-        var identifier1 = "Azores_Found_1";
-        var identifier2 = "Azores_Found_2";
+        var message1 = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", "Azores_Found_1");
+        var message2 = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", "Azores_Found_2");
 
-        var message1 = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", identifier1);
-        var message2 = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", identifier2);
-
-        dm.ShowSystemMessages(new System.Collections.Generic.List<string> { message1, message2 }, () =>
+        DialogueManager.Instance.ShowSystemMessages(new System.Collections.Generic.List<string> { message1, message2 }, () =>
         {
             // 剧情结束后完成任务
             GoalManager.Instance.CompleteGoal("ExploreAtlanticIslands");

@@ -380,8 +380,7 @@ public class MarketSceneManager : MonoBehaviour
             );
 
             // 2) 代入数值
-            string label = string.Format(format, haggleRemaining);
-            text.text = label;
+            text.text = string.Format(format, haggleRemaining);
         }
         haggleButton.interactable = (haggleRemaining > 0 && currentMode == MarketMode.Buy && shoppingCart.Count > 0);
     }
@@ -947,14 +946,11 @@ public class MarketSceneManager : MonoBehaviour
     private void OnItemClicked(PortMarketData.MarketItem mi)
     {
         int inCart = GetCartQuantityForItem(mi.item);
-        int availableSupply = Mathf.Max(0, mi.supply - inCart);
-
-        int supplyMax = availableSupply;          // 本港可供给量
+        int supplyMax = Mathf.Max(0, mi.supply - inCart);          // 本港可供给量
 
         // Hold space left counts both cargo already aboard and everything already in the buy cart.
         // Example: capacity 100, aboard 60, cart 25 leaves 15.
-        int remainingCapacityRaw = MaxCargoCapacity - (currentCargoLoad + GetCartTotalQuantity());
-        int remainingCapacity = remainingCapacityRaw;      // 船仓余量
+        int remainingCapacity = MaxCargoCapacity - (currentCargoLoad + GetCartTotalQuantity());      // 船仓余量
 
         // Money is reduced by the cart total at current cart prices, so a haggled cart leaves more
         // budget for further items.
@@ -1277,8 +1273,7 @@ public class MarketSceneManager : MonoBehaviour
             {
                 // Rounding to nearest with a floor of 1 keeps a unit price from reaching 0, which
                 // would also break the budget division in the edit dialog.
-                int newUnitPrice = UnityEngine.Mathf.Max(1, Mathf.RoundToInt(ci.unitPrice * factor));
-                ci.unitPrice = newUnitPrice;
+                ci.unitPrice = Mathf.Max(1, Mathf.RoundToInt(ci.unitPrice * factor));
             }
             // Each success costs one attempt and is saved per port right away, so leaving the
             // scene does not reset the count.
@@ -1400,13 +1395,11 @@ public class MarketSceneManager : MonoBehaviour
             int inCart = GetCartQuantityForItem(mi.item);
             int availableSupply = Mathf.Max(0, mi.supply - inCart);
 
-            int supplyMax = availableSupply;
-            int capacityMax = remainingCapacity;
             // Units are counted and charged at baseCost even when an existing line for the item has
             // a lower haggled price; that line then takes the average unit price (rounded down).
             int moneyMax = playerMoney / mi.item.baseCost;
 
-            int toAdd = Mathf.Min(supplyMax, capacityMax, moneyMax);
+            int toAdd = Mathf.Min(availableSupply, remainingCapacity, moneyMax);
             if (toAdd <= 0)
                 continue;
 
@@ -1640,7 +1633,7 @@ public class MarketSceneManager : MonoBehaviour
         var allButtons = tradeDialogInstance.GetComponentsInChildren<Button>(true);
 
 
-        var actionBtn = (Button)null;
+        Button actionBtn = null;
         Button sellAllButton = null;
         Button buyAllButton = null;
         Button cancelButton = null;

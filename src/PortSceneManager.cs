@@ -68,8 +68,7 @@ public class PortSceneManager : MonoBehaviour
 
             );
             // The localized entry must contain a {0} placeholder for the prosperity value.
-            string prosperityDisplay = string.Format(formatString, port.prosperity);
-            prosperityText.text = prosperityDisplay;
+            prosperityText.text = string.Format(formatString, port.prosperity);
             backgroundImage.sprite = port.background;
             // Zero latitude or longitude counts as N or E; the sign only picks the letter, the
             // shown number is always positive.

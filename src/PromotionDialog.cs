@@ -53,10 +53,9 @@ public class PromotionDialog : MonoBehaviour
                 label.color = normalColor;
             }
             buttonList.Add((btnObj, cat));
-            var capturedCat = cat; // 必须局部变量捕获
             btnObj.GetComponent<Button>().onClick.AddListener(() =>
             {
-                selectedCategory = capturedCat;
+                selectedCategory = cat;
                 HighlightButton(btnObj);
             });
         }

@@ -23,8 +23,7 @@ public class RecruitPopup : MonoBehaviour
         string rawFormat = LocalizationSettings.StringDatabase.GetLocalizedString("UITexts", "Recruit_Tip");
         // Localized strings store line breaks as a literal backslash-n, which is turned into a
         // real newline here.
-        string tip = string.Format(rawFormat, maxRecruit, minRecruit).Replace("\\n", "\n");
-        tipText.text = tip;
+        tipText.text = string.Format(rawFormat, maxRecruit, minRecruit).Replace("\\n", "\n");
         inputField.text = minRecruit.ToString();
         ValidateInput();
 
@@ -54,8 +53,7 @@ public class RecruitPopup : MonoBehaviour
                 // the popup stays open.
                 if (GameManager.Instance.money < totalCost)//如果金币不足，弹窗告知并返回
                 {
-                    string notEnough = "MoneyNotEnough";
-                    string hintText = LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", notEnough);
+                    string hintText = LocalizationSettings.StringDatabase.GetLocalizedString("Dialogs", "MoneyNotEnough");
                     DialogueManager.Instance.ShowSystemMessage(hintText, null);
                     return;
                 }

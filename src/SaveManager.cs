@@ -232,8 +232,6 @@ public static class SaveManager
         }
 
         string json = File.ReadAllText(SavePath);
-        SaveData data = JsonUtility.FromJson<SaveData>(json);
-
-        return data;
+        return JsonUtility.FromJson<SaveData>(json);
     }
 }

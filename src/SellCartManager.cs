@@ -297,20 +297,17 @@ private void SortSellCartByProfit()
         if (sellCartTotalText != null)
         {
             string totalTemplate = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Market", "SellCart_Total");
-            string totalValue = string.Format(totalTemplate, totalSellPrice);
-            sellCartTotalText.text = totalValue;
+            sellCartTotalText.text = string.Format(totalTemplate, totalSellPrice);
         }
         if (sellCartProfitText != null)
         {
             string profitTemplate = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Market", "SellCart_Profit");
-            string profitValue = string.Format(profitTemplate, totalProfit);
-            sellCartProfitText.text = profitValue;
+            sellCartProfitText.text = string.Format(profitTemplate, totalProfit);
         }
         if (sellCartCargoText != null)
         {
             string cargoTemplate = UnityEngine.Localization.Settings.LocalizationSettings.StringDatabase.GetLocalizedString("Market", "SellCart_Cargo");
-            string cargoValue = string.Format(cargoTemplate, totalQty, cargoQty);  //totalQty是购物车数量，cargoQty是总共数量
-            sellCartCargoText.text = cargoValue;
+            sellCartCargoText.text = string.Format(cargoTemplate, totalQty, cargoQty);  //totalQty是购物车数量，cargoQty是总共数量
         }
 
         UpdateConfirmSellButtonState();
