@@ -72,7 +72,7 @@ public class ItemLootPopup : MonoBehaviour
         // Overrides any prefab position: 120 units above the anchor.
         if (rt != null)
         {
-            // 把弹窗放置在屏幕中心上方（你可以改为角色屏幕位置）
+            // 把弹窗放置在屏幕中心上方
             rt.anchoredPosition = new Vector2(0, 120);
         }
 
