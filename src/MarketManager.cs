@@ -15,6 +15,13 @@ public class CartItem
     public TradeItemData item;
     public int quantity;
     public int unitPrice;
+
+    // Units added at another price: the line takes the average unit price (rounded down).
+    public void AddUnits(int amount, int price)
+    {
+        unitPrice = (unitPrice * quantity + price * amount) / (quantity + amount);
+        quantity += amount;
+    }
 }
 
 public class MarketSceneManager : MonoBehaviour
@@ -1012,10 +1019,8 @@ public class MarketSceneManager : MonoBehaviour
                  var existing = shoppingCart.Find(ci => ci.item == mi.item);
                  if (existing != null)
                  {
-                     // Added units cost baseCost, so a haggled line takes the average unit price
-                     // (rounded down).
-                     existing.unitPrice = (existing.unitPrice * existing.quantity + mi.item.baseCost * rawAmount) / (existing.quantity + rawAmount);
-                     existing.quantity += rawAmount;
+                     // Added units cost baseCost, so a haggled line takes the average unit price.
+                     existing.AddUnits(rawAmount, mi.item.baseCost);
                  }
                  else
                  {
@@ -1406,8 +1411,7 @@ public class MarketSceneManager : MonoBehaviour
             var cartEntry = shoppingCart.Find(ci => ci.item == mi.item);
             if (cartEntry != null)
             {
-                cartEntry.unitPrice = (cartEntry.unitPrice * cartEntry.quantity + mi.item.baseCost * toAdd) / (cartEntry.quantity + toAdd);
-                cartEntry.quantity += toAdd;
+                cartEntry.AddUnits(toAdd, mi.item.baseCost);
             }
             else
             {
